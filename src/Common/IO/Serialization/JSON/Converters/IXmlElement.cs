@@ -1,0 +1,17 @@
+using PellaLor.Common.IO.Serialization.JSON.Utilities;
+using PellaLor.Common.IO.Serialization.JSON.Linq;
+using System.Runtime.InteropServices;
+
+namespace PellaLor.Common.IO.Serialization.JSON.Converters
+{
+    /*
+     * Functions required for JsonXmlConverter from LINQ to XML
+     */
+    [ComVisible(false)]
+    internal interface IXmlElement : IXmlNode
+    {
+        void SetAttributeNode(IXmlNode attribute);
+        string GetPrefixOfNamespace(string namespaceUri);
+        bool IsEmpty { get; }
+    }
+}

@@ -1,0 +1,39 @@
+using System.Runtime.InteropServices;
+#if NET20
+#endif
+#if !(NET35 || NET20 || WINDOWS_PHONE || SILVERLIGHT)
+using System.Dynamic;
+#endif
+#if !(PORTABLE || PORTABLE40)
+#endif
+using System.Security;
+#if !NET20
+using System.Numerics;
+#endif
+
+namespace PellaLor.Common.IO.Serialization.JSON
+{
+	[ComVisible(false)]
+	public interface IJsonLineInfo
+	{
+		/// <summary>
+		/// Gets a value indicating whether the class can return line information.
+		/// </summary>
+		/// <returns>
+		/// 	<c>true</c> if LineNumber and LinePosition can be provided; otherwise, <c>false</c>.
+		/// </returns>
+		bool HasLineInfo();
+
+		/// <summary>
+		/// Gets the current line number.
+		/// </summary>
+		/// <value>The current line number or 0 if no line information is available (for example, HasLineInfo returns false).</value>
+		int LineNumber { get; }
+
+		/// <summary>
+		/// Gets the current line position.
+		/// </summary>
+		/// <value>The current line position or 0 if no line information is available (for example, HasLineInfo returns false).</value>
+		int LinePosition { get; }
+	}
+}

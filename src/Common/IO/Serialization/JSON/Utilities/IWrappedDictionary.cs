@@ -1,0 +1,15 @@
+using System.Collections;
+using System.Collections.Generic;
+#if !PORTABLE
+using System.Security.Permissions;
+#endif
+using System.Runtime.InteropServices;
+
+namespace PellaLor.Common.IO.Serialization.JSON.Utilities
+{
+	[ComVisible(false)]
+	internal interface IWrappedDictionary : IDictionary
+	{
+		object UnderlyingDictionary { get; }
+	}
+}
