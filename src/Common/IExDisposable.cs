@@ -1,0 +1,8 @@
+using System;
+
+namespace PellaLor.Common
+{
+	public interface IExDisposable : IDisposable
+	{
+	}
+}
