@@ -2,8 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using PellaLor.Common.IO;
 using PellaLor.Common.IO.Serialization;
-using PellaLor.Common.Collections.Generic;
-using PellaLor.Common.ComponentModel;
 
 namespace PellaLor.Common {
     /// <summary>

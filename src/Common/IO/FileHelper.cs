@@ -34,10 +34,11 @@ namespace PellaLor.Common.IO {
         /// <param name="bufferSize">File stream buffer size.</param>
         /// <returns>Created <see cref="FileStream"/> object.</returns>
         public static FileStream CreateFileStream(string path, FileMode mode, FileAccess access, FileShare share, int bufferSize) {
-            // The native path is taken only for a non-empty path; a null or empty path goes to the
-            // FileStream constructor, which throws there instead of passing an empty name to
-            // CreateFile.
-            if (!IsNullOrEmpty(path)) {
+            // The native path is taken only for a non-empty path on Windows. A null or empty path
+            // goes to the FileStream constructor, which throws there instead of passing an empty
+            // name to CreateFile; elsewhere (Mono on Unix) kernel32 is not there, so the managed
+            // FileStream opens the file.
+            if (!IsNullOrEmpty(path) && Environment.OSVersion.Platform == PlatformID.Win32NT) {
                 var shareModeUnmanaged = 0u;
                 // Although named for share mode, this holds the CreateFile creation disposition.
                 // Append maps to OPEN_ALWAYS because CreateFile has no append mode; the seek after

@@ -6,9 +6,7 @@ using System.Windows;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Helpers;
 using PellaLor.Common.Net;
-using PellaLor.Common.Helpers.Exceptions;
 using Microsoft.Win32;
 
 namespace PellaLor.Common.Platform

@@ -23,6 +23,22 @@ namespace PellaLor.Common.Interop.Win32
             uint dwFlagsAndAttributes,
             IntPtr hTemplateFile);
 
+        // CreateFile creation dispositions
+        internal const uint CREATE_NEW = 1;
+        internal const uint CREATE_ALWAYS = 2;
+        internal const uint OPEN_EXISTING = 3;
+        internal const uint OPEN_ALWAYS = 4;
+        internal const uint TRUNCATE_EXISTING = 5;
+
+        // CreateFile desired access
+        internal const uint GENERIC_READ = 0x80000000;
+        internal const uint GENERIC_WRITE = 0x40000000;
+
+        // CreateFile share modes
+        internal const uint FILE_SHARE_READ = 0x00000001;
+        internal const uint FILE_SHARE_WRITE = 0x00000002;
+        internal const uint FILE_SHARE_DELETE = 0x00000004;
+
 
         [DllImport("kernel32.dll", EntryPoint = "DeleteFileW", ExactSpelling = true)]
         [SuppressUnmanagedCodeSecurity]

@@ -9,7 +9,6 @@ using PellaLor.Common.Platform;
 
 
 namespace PellaLor.Common.Net.Mail {
-    using PellaLor.Common.Collections.Generic;
 
     [ComVisible(false)]
     public static class MailStrategy {
@@ -275,6 +274,26 @@ namespace PellaLor.Common.Net.Mail {
         public static bool ValidateEmail(string email){
             // A null email makes Regex.Match throw ArgumentNullException.
             return _fullemailValidatorRegEx.Match(email).Success;
+        }
+
+        #endregion
+
+        #region SplitEmailAddress
+
+        /// <summary>
+        /// Split a valid email into its mailbox and domain. Anything ValidateEmail would refuse,
+        /// null included, gives EmailAddressData.Empty.
+        /// </summary>
+        public static EmailAddressData SplitEmailAddress(string emailAddress){
+            if(string.IsNullOrEmpty(emailAddress)){
+                return EmailAddressData.Empty;
+            }
+            Match match = _fullemailValidatorRegEx.Match(emailAddress);
+            if(!match.Success){
+                return EmailAddressData.Empty;
+            }
+            // Group 1 is the mailbox; groups 2 and 3 are the domain's name and final label.
+            return new EmailAddressData(match.Groups[1].Value, match.Groups[2].Value + "." + match.Groups[3].Value);
         }
 
         #endregion

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using PellaLor.Common.Platform;
-using PellaLor.Common.Logging;
 
 namespace PellaLor.Common.Platform.Process
 {

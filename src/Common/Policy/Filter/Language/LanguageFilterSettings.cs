@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Diagnostics.CodeAnalysis;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.IO.Serialization.JSON;
-using PellaLor.Common.Native.Platform;
 
 namespace PellaLor.Common.Policy.Filter.Language
 {
@@ -17,7 +16,7 @@ namespace PellaLor.Common.Policy.Filter.Language
     /// </summary>
     [ComVisible(false)]
     [Serializable]
-    public class LanguageFilterSettings : Settings, IMailFilterSettings
+    public class LanguageFilterSettings : PellaLor.Common.Data.Settings, IMailFilterSettings
     {
         private byte _filterState = (byte)MailFilterState.AllAllow;
         private UInt32[] _languageIDs = new UInt32[] { };

@@ -22,7 +22,7 @@ namespace PellaLor.Common.Policy.Filter.Sender
     /// </summary>
     [Serializable]
     [ComVisible( false )]
-    public sealed class SenderFilterUserSettings : Settings,
+    public sealed class SenderFilterUserSettings : PellaLor.Common.Data.Settings,
         ICloneable<IMailFilterUserSettings>,
         IFastSerializableObject,
         IJSONReadableObjectWithSurrogate,
