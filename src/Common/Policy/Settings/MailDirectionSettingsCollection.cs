@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 using PellaLor.Common.Data;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.IO.Serialization.JSON;
+using Newtonsoft.Json;
 
 namespace PellaLor.Common.Policy.Settings
 {

@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using PellaLor.Common.Data;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.IO.Serialization.JSON;
+using Newtonsoft.Json;
 using PellaLor.Common.Plugin.v1.Client.Filter;
 
 namespace PellaLor.Common.Policy.Settings

@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using PellaLor.Common.IO.Serialization.JSON.Converters;
 using System.Runtime.InteropServices;
 #if NET20

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 
 namespace PellaLor.Common.IO.Serialization.JSON
 {
@@ -47,6 +48,50 @@ namespace PellaLor.Common.IO.Serialization.JSON
                                                         return false;
 												});
 									
+		}
+
+
+		/// <summary>
+		/// Scalar form: the value is read with the Read* method that fits T (byte, bool, Guid);
+		/// any other T goes through the shared serializer.
+		/// </summary>
+		public static JsonAttributeDeserializer CreateAttributeDeserializer<T>(this JsonReader reader,
+                                                                         string name,
+                                                                         Action<T> setAction,
+                                                                         T defaultValue,
+                                                                        bool serializeForWeb = true)
+		{
+			return CreateAttributeDeserializer(reader, name, setAction, defaultValue, CreateReaderFunc<T>(reader), serializeForWeb);
+		}
+
+		/// <summary>
+		/// Array form: T is the element type and the value is read with ReadArray.
+		/// </summary>
+		public static JsonAttributeDeserializer CreateAttributeDeserializer<T>(this JsonReader reader,
+                                                                         string name,
+                                                                         Action<T[]> setAction,
+                                                                         T[] defaultValue,
+                                                                        bool serializeForWeb = true)
+		{
+			return CreateAttributeDeserializer(reader, name, setAction, defaultValue, v => reader.ReadArray(v), serializeForWeb);
+		}
+
+		static Func<T, T> CreateReaderFunc<T>(JsonReader reader)
+		{
+			object readerFunc;
+			if (typeof(T) == typeof(byte))
+				readerFunc = new Func<byte, byte>(v => reader.ReadByte(v));
+			else if (typeof(T) == typeof(bool))
+				readerFunc = new Func<bool, bool>(v => reader.ReadBoolean(v));
+			else if (typeof(T) == typeof(Guid))
+				readerFunc = new Func<Guid, Guid>(v => reader.ReadGuid(v));
+			else
+				readerFunc = new Func<T, T>(v =>
+					{
+						reader.Read();
+						return JSONSerializerConfiguration.Serializer.Deserialize<T>(reader);
+					});
+			return (Func<T, T>)readerFunc;
 		}
 
 

@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 
 namespace PellaLor.Common.IO.Serialization.JSON
 {

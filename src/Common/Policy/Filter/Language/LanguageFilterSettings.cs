@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Diagnostics.CodeAnalysis;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.IO.Serialization.JSON;
+using Newtonsoft.Json;
 using PellaLor.Common.Native.Platform;
 
 namespace PellaLor.Common.Policy.Filter.Language

@@ -7,6 +7,7 @@ using System.Text;
 using PellaLor.Common.Data;
 using PellaLor.Common.IO.Serialization;
 using PellaLor.Common.IO.Serialization.JSON;
+using Newtonsoft.Json;
 using PellaLor.Common.Net.Mail;
 using PellaLor.Common.Plugin.v1;
 using PellaLor.Common.Plugin.v1.Client.Filter;

@@ -1,6 +1,5 @@
 using System;
 using PellaLor.Common.IO.Serialization.JSON.Utilities;
-using PellaLor.Common.IO.Serialization.JSON.Linq;
 using System.Runtime.InteropServices;
 
 namespace PellaLor.Common.IO.Serialization.JSON.Converters

@@ -1,5 +1,4 @@
 using PellaLor.Common.IO.Serialization.JSON.Utilities;
-using PellaLor.Common.IO.Serialization.JSON.Linq;
 using System.Runtime.InteropServices;
 
 namespace PellaLor.Common.IO.Serialization.JSON.Converters

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
 using PellaLor.Common.IO.Serialization.JSON.Utilities;
-using PellaLor.Common.IO.Serialization.JSON.Linq;
 using System.Runtime.InteropServices;
 
 namespace PellaLor.Common.IO.Serialization.JSON.Converters

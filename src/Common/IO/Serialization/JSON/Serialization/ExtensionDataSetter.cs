@@ -6,7 +6,6 @@ using System.Dynamic;
 using System.Numerics;
 // ReSharper disable ArrangeThisQualifier
 // ReSharper disable CheckNamespace
-using PellaLor.Common.IO.Serialization.JSON.Linq;
 using PellaLor.Common.IO.Serialization.JSON.Utilities;
 #endif
 

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Newtonsoft.Json.Serialization;
 #if NET20
 using System.Dynamic;
 #endif
@@ -7,7 +8,6 @@ using System.Dynamic;
 using System.Numerics;
 // ReSharper disable ArrangeThisQualifier
 // ReSharper disable CheckNamespace
-using PellaLor.Common.IO.Serialization.JSON.Linq;
 using PellaLor.Common.IO.Serialization.JSON.Utilities;
 #endif
 

@@ -9,7 +9,6 @@ using PellaLor.Common.IO.Serialization.JSON.Utilities;
 #if !NET20
 using System.Numerics;
 #endif
-using PellaLor.Common.IO.Serialization.JSON.Linq;
 
 namespace PellaLor.Common.IO.Serialization.JSON.Serialization
 {

@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using Newtonsoft.Json.Serialization;
 #if NET20
 using System.Dynamic;
 #endif
@@ -7,7 +8,6 @@ using System.Numerics;
 // ReSharper disable ArrangeThisQualifier
 // ReSharper disable CheckNamespace
 using System.Runtime.Serialization;
-using PellaLor.Common.IO.Serialization.JSON.Linq;
 using PellaLor.Common.IO.Serialization.JSON.Utilities;
 #endif
 

@@ -1,4 +1,3 @@
-using PellaLor.Common.IO.Serialization.JSON.Linq;
 using PellaLor.Common.IO.Serialization.JSON.Converters;
 using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
