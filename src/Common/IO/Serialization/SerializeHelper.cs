@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
-using PellaLor.Common.ComponentModel;
 using PellaLor.Common.Diagnostics;
 
 namespace PellaLor.Common.IO.Serialization {
