@@ -4,20 +4,11 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using PellaLor.Common.Exceptions;
-using PellaLor.Common.Interface.Toolbar;
 using PellaLor.Common.IO;
 using PellaLor.Common.Policy.Filter.Language;
-using PellaLor.Common.Policy.Manager;
-using PellaLor.Common.Policy.Queue.IO;
-using PellaLor.Common.Policy.Queue.IO.Framework;
-using PellaLor.Common.Policy.Queue.Queue.Job;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Common.Utility;
 using PellaLor.Common.Windows;
-using PellaLor.Plugin.v1.Client.Policy.Json;
-using PellaLor.Plugin.v1.Client.Toolbar.Outlook;
 using Text = PellaLor.Common.Resources.Text;
 
 namespace PellaLor.Common.Policy.Filter.Language.Toolbar.Outlook

@@ -4,11 +4,9 @@ using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using PellaLor.Common.Interface.Toolbar;
 using PellaLor.Common.IO;
 using PellaLor.Common.Resources;
 using PellaLor.Common.Resources.Text;
-using PellaLor.Plugin.v1.Client.Toolbar.Outlook;
 
 namespace PellaLor.Common.Policy.Filter.Language.Toolbar.Outlook
 {

@@ -1,8 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Network.HTTP;
-using PellaLor.Common.Plugin.v1.Internal.Network;
 
 namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook.Controls
 {
