@@ -17,6 +17,7 @@ namespace PellaLor.Enterprise.Toolbar.Outlook
 	[System.Runtime.InteropServices.ComVisible(false)]
 	public enum HostVersionEnum
 	{
+		NotRunningInsideOutlook = -1,
 		Unknown = 0,
 		Outlook2000 = 1,
 		Outlook2002 = 2,

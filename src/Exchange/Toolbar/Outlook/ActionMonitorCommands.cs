@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Win32;
 using PellaLor.Common.Datatypes;
-using PellaLor.Common.Logging;
 using PellaLor.Common.Platform;
 using PellaLor.Common.Security;
 using PellaLor.Enterprise.Toolbar.Outlook.Mailbox;

@@ -1386,8 +1386,8 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                     // The registration order matters. The language event and SetTextResources
                     // below resolve these singletons.
                     ObjectContainer.RegisterSingleton<ToolbarEnvironment>(new OutlookToolbarEnvironment(this));
-                    ObjectContainer.RegisterSingleton(new SettingsManager(this));
-                    ObjectContainer.RegisterSingleton(new AddinBackgroundWorker(this));
+                    ObjectContainer.RegisterSingleton<SettingsManager>(new SettingsManager(this));
+                    ObjectContainer.RegisterSingleton<AddinBackgroundWorker>(new AddinBackgroundWorker(this));
 
                     // Bind events
                     ObjectContainer.ResolveSingleton<ToolbarEnvironment>(true).OnLanguageIDChanged += AddinModule_OnLanguageIDChanged;
@@ -2827,12 +2827,12 @@ namespace PellaLor.Exchange.Toolbar.Outlook
 
         private void BlockEmails(ButtonClickViewOriginatorEnum viewType)
         {
-            ApplyMailAction(viewType, ToolbarCommandTypeEnum.BlockSelectedMail);
+            ApplyMailAction(viewType, ToolbarCommandTypeEnum.BlockEmail);
         }
 
         private void UnblockEmails(ButtonClickViewOriginatorEnum viewType)
         {
-            ApplyMailAction(viewType, ToolbarCommandTypeEnum.UnblockSelectedMail);
+            ApplyMailAction(viewType, ToolbarCommandTypeEnum.UnblockEmail);
         }
         
         /// <summary>

@@ -10,7 +10,6 @@ namespace PellaLor.Exchange.Toolbar.Outlook
 {
     using PellaLor.Enterprise.Toolbar.Outlook;
     using PellaLor.Enterprise.Toolbar.Outlook.Mailbox;
-    using PellaLor.Common.Datatypes.ComponentModel;
     using System.Runtime.InteropServices;
     using System.Linq;
 

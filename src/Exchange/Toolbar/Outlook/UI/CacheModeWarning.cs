@@ -40,7 +40,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
             // designer.
             _picWarningIcon.Image = (Image)ResourceExtractor.LoadBitmap(
                 "PellaLor.Common.Windows.Resources.Windows.Images.warningIcon.gif",
-                ResourcePathDefinitions.ResourceAssembly);
+                global::PellaLor.Common.Windows.ResourcePathDefinitions.ResourceAssembly);
 
             // The localised texts run after InitializeComponent, so they replace the designer's
             // English defaults.

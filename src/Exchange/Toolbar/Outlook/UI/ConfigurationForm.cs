@@ -6,7 +6,6 @@ using System.ComponentModel;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Common.Windows;
-using PellaLor.Banners.Filtering.Instant;
 using PellaLor.Common.Drawing;
 using PellaLor.Common.Reflection;
 using PellaLor.Common.Windows.Controls;

@@ -16,7 +16,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
         {
             // Must run first: it creates the controls assigned below, which are null until then.
             InitializeComponent();
-            _picInformation.Image = ResourceExtractor.LoadBitmap("PellaLor.Common.Windows.Resources.Windows.Images.informationicon.gif", ResourcePathDefinitions.ResourceAssembly);
+            _picInformation.Image = ResourceExtractor.LoadBitmap("PellaLor.Common.Windows.Resources.Windows.Images.informationicon.gif", global::PellaLor.Common.Windows.ResourcePathDefinitions.ResourceAssembly);
             // Read once, so title, body and button share one language.
             int languageId = ObjectContainer.ResolveSingleton<ToolbarEnvironment>(true).LanguageID;
             Text = AddinModuleTextResources.GetText(languageId,

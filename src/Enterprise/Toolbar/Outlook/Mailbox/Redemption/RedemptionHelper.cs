@@ -9,11 +9,8 @@ namespace PellaLor.Enterprise.Toolbar.Outlook.Mailbox.Redemption {
     using PellaLor.Common.Datatypes;
     using PellaLor.Common.Net.Mail.Mime;
     using PellaLor.Common.Net.Mail.Mime.Mapi;
-    using PellaLor.Common.Config;
     using PellaLor.Common.Net.Mail;
 
-    using MS.Outlook;
-    using Outlook = Microsoft.Office.Interop.Outlook;
 
     /// <summary>
     /// Factory methods/converters for Redemption objects.

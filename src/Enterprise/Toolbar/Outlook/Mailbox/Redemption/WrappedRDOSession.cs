@@ -36,6 +36,41 @@ namespace PellaLor.Enterprise.Toolbar.Outlook.Mailbox.Redemption {
                 }
             }
         }
+        /// <summary>
+        /// Builds one account wrapper per entry in the session's account collection, each of the
+        /// wrapper class that matches the account's type.
+        /// </summary>
+        public IAccount[] Accounts {
+            get {
+                using (ComWrapper<RDOAccounts> rdoAccounts = new ComWrapper<RDOAccounts>(((IRDOSession)(BaseObject.Ptr)).Accounts)) {
+                    int accountCount = rdoAccounts.Ptr.Count;
+                    IAccount[] arrAccounts = new IAccount[accountCount];
+                    for (int index = 0; index != accountCount; index++) {
+                        // The collection is 1-based, as the store collection is.
+                        arrAccounts[index] = Wrap(rdoAccounts.Ptr.Item(index + 1));
+                    }
+                    return arrAccounts;
+                }
+            }
+        }
+        private static IAccount Wrap(IRDOAccount account) {
+            switch (account.AccountType) {
+                case rdoAccountType.rdoAccountTypePOP3:
+                    return new WrappedRDOPOP3Account(new ComWrapper<IRDOPOP3Account>((IRDOPOP3Account)account));
+                case rdoAccountType.rdoAccountTypeIMAP:
+                    return new WrappedRDOIMAPAccount(new ComWrapper<IRDOIMAPAccount>((IRDOIMAPAccount)account));
+                case rdoAccountType.rdoAccountTypeHTTP:
+                    return new WrappedRDOHTTPAccount(new ComWrapper<IRDOHTTPAccount>((IRDOHTTPAccount)account));
+                case rdoAccountType.rdoAccountTypeLDAP:
+                    return new WrappedRDOLDAPAccount(new ComWrapper<IRDOLDAPAccount>((IRDOLDAPAccount)account));
+                case rdoAccountType.rdoAccountTypeMAPI:
+                    return new WrappedRDOMAPIAccount(new ComWrapper<IRDOMAPIAccount>((IRDOMAPIAccount)account));
+                case rdoAccountType.rdoAccountTypePST:
+                    return new WrappedRDOPSTAccount(new ComWrapper<IRDOPSTAccount>((IRDOPSTAccount)account));
+                default:
+                    return new WrappedRDOAccount(new ComWrapper<IRDOAccount>(account));
+            }
+        }
         public RDOAddressBook AddressBook {
             get {
                 return ((IRDOSession)BaseObject.Ptr).AddressBook;

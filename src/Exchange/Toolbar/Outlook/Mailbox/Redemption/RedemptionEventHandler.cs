@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Office.Interop.Outlook;
 using PellaLor.Common;
 using PellaLor.Common.Datatypes;
 using PellaLor.Enterprise.Toolbar.Outlook;

@@ -43,6 +43,7 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook
 	[System.Runtime.InteropServices.ComVisible(false)]
 	public enum ToolbarSettingsVersionTypeEnum
 	{
+		Undefined = 0,
 		[Obsolete("This type is obsolete; Use ToolbarSettingsVersionTypeEnum.AttachmentOnly instead")]
 		BodyOnly = 1,
 		AttachmentOnly = 2,
