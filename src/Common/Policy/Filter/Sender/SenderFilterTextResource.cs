@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace PellaLor.Common.Policy.Filter.Sender
 {
-  using WhitelabelConfiguration = PellaLor.Common.Whitelabel.WhitelabelConfiguration;
+  using WhitelabelConfiguration = PellaLor.Common.WhitelabelConfiguration;
   using CommonPhrases = PellaLor.Common.Resources.Text.CommonPhrases;
 
   [ComVisible(false)]

@@ -102,6 +102,41 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Resources.Text
         internal const int TextIDSupportExchangePublicFoldersInfo = 68;
         internal const int TextIDRequiresRestartOfOutlookToTakeEffect = 69;
 
+        /// <summary>
+        /// The add-in's ribbon, command-bar and message IDs.
+        /// </summary>
+        internal static class SID
+        {
+            internal const int NoChangeMailInIncomming = TextIDUnableToUnblockMailsInInbox;
+            internal const int PellaLor = TextIDRibbonGroupCaption;
+            internal const int Block = TextIDRibbonBtnMainBlock;
+            internal const int Unblock = TextIDRibbonBtnMainUnblock;
+            internal const int More = TextIDRibbonMenuMainMore;
+            internal const int WhitelistEmailAddress = TextIDRibbonBtnMainWhitelistEmailAddress;
+            internal const int WhitelistDomain = TextIDRibbonBtnMainWhitelistDomain;
+            internal const int BlacklistEmailAddress = TextIDRibbonBtnMainBlacklistEmailAddress;
+            internal const int BlacklistDomain = TextIDRibbonBtnMainBlacklistDomain;
+            internal const int EmptyPellaLor = TextIDRibbonBtnMainEmptyPellaLorFolder;
+            internal const int OpenAdministrationModule = TextIDRibbonBtnMainAdministrationModule;
+            /// <summary>
+            /// The wait text of the Block/Unblock progress form.
+            /// </summary>
+            internal const int Action = PleaseWait;
+        }
+
+        /// <summary>
+        /// The configuration and cache-mode dialogs' IDs.
+        /// </summary>
+        internal static class ResourceFields
+        {
+            internal const int ConfigurationFormSettingsViewButton = Settings;
+            internal const int ConfigurationFormOverviewViewButton = Overview;
+            internal const int ConfigurationFormFiltersViewButton = Filters;
+            internal const int CacheModeWarningDontAskAgainButton = TextIDNoDontAskAgain;
+            internal const int CacheModeWarningDescription = TextIDCacheModeWarningDescription;
+            internal const int CacheModeWarningTitle = TextIDOutlookCacheModeWarning;
+        }
+
         #endregion
 
         /// <summary>
@@ -205,21 +240,19 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Resources.Text
             string result = TextResource.GetText(languageID, TEXT_SECTION, textID, TEXT[textID]);
             if (textID == WhyAmISeeingThisExplanation)
             {
-                result = string.Format(GetText(languageID, TextIDProductnameStatistics),
-                                          AddinConfiguration.ProductName);
+                result = string.Format(result, AddinConfiguration.ProductName);
             }
             else if (textID == WhyAmISeeingThisExplanationExtended)
             {
                 // Recursive call: the extended text is the base explanation followed by this text.
-                // Placeholders {0} to {2} in a loaded translation each become three spaces. The
-                // English fallback has no {n} markers, so Format returns it unchanged. Any stray
-                // brace, or an index above 2, makes Format throw FormatException.
+                // Its three |SPACE| markers, {0} to {2} after TextResource.GetText, each become
+                // three spaces. Any stray brace, or an index above 2, makes Format throw
+                // FormatException.
                 result = GetText(languageID, WhyAmISeeingThisExplanation) + string.Format(result, "   ", "   ", "   ");
             }
             else if (textID == TextIDChooseHowYouWantProductNameToUpdate)
             {
-                // A loaded translation may carry {0} for the short product name. The fallback uses
-                // |PRODUCTNAME| instead, which Format leaves as it is.
+                // {0} (|PRODUCTNAME|) becomes the short product name.
                 result = string.Format(result, AddinConfiguration.ProductShortName(languageID));
             }
             else if (textID == TextIDCurrentVersion)
