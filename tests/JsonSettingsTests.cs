@@ -3,6 +3,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using PellaLor.Common.IO.Serialization.JSON;
 using PellaLor.Common.Policy.Filter.Language;
+using PellaLor.Common.Policy.Filter.Sender;
 using PellaLor.Common.Policy.Settings;
 using Xunit;
 
@@ -20,6 +21,23 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         static JsonReader Reader(string json)
         {
             return new JsonTextReaderEx(new StringReader(json), true);
+        }
+
+        [Fact]
+        public void SenderFilterUserSettingsKeepTheirListsThroughJson()
+        {
+            SenderFilterUserSettings settings = new SenderFilterUserSettings();
+            settings.UserWhiteListEmails = new[] { "b@x.com", "a@x.com" };
+            settings.UserBlackListDomains = new[] { "spam.com" };
+            settings.WhitelistEmailAddressOnUnblock = false;
+
+            SenderFilterUserSettings read = new SenderFilterUserSettings();
+            read.JsonDeserialize(Reader(Write(settings.JsonSerialize)));
+
+            Assert.Equal(new[] { "a@x.com", "b@x.com" }, read.UserWhiteListEmails);
+            Assert.Equal(new[] { "spam.com" }, read.UserBlackListDomains);
+            Assert.Empty(read.UserWhiteListDomains);
+            Assert.False(read.WhitelistEmailAddressOnUnblock);
         }
 
         [Fact]
