@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 
@@ -1382,7 +1383,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                     // does not disturb the enumeration.
                     foreach (string subKeyName in mailboxHostingSubKey.GetSubKeyNames())
                     {
-                        if (subKeyName.StartsWith(MailboxStoreRegSubKeyNamePrefix))
+                        if (subKeyName.StartsWith(MailboxStoreRegSubKeyNamePrefix, StringComparison.OrdinalIgnoreCase))
                         {
                             bool found = false;
 
@@ -1437,7 +1438,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                                             foreach (string mailboxStoreSubKeyName
                                                 in mailboxStoreHostingSubKey.GetSubKeyNames())
                                             {
-                                                if (mailboxStoreSubKeyName.StartsWith(SmtpAddressRegSubKeyNamePrefix))
+                                                if (mailboxStoreSubKeyName.StartsWith(SmtpAddressRegSubKeyNamePrefix, StringComparison.OrdinalIgnoreCase))
                                                 {
                                                     bool bFound = false;
 
@@ -1661,7 +1662,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                 {
                     foreach (string subKeyName in mailboxHostingSubKey.GetSubKeyNames())
                     {
-                        if (subKeyName.StartsWith(MailboxStoreRegSubKeyNamePrefix))
+                        if (subKeyName.StartsWith(MailboxStoreRegSubKeyNamePrefix, StringComparison.OrdinalIgnoreCase))
                         {
                             mailboxStoreHostingSubKey = mailboxHostingSubKey.OpenSubKey(
                                 subKeyName, false);
@@ -1712,7 +1713,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
         /// Returns the prefix followed by the lowest free number, padded to two digits. For
         /// example, with "MailboxStore01" and "MailboxStore03" taken, the result is
         /// "MailboxStore02". From 100 onwards the number grows to three digits. The check against
-        /// existing names is case-sensitive.
+        /// existing names ignores case, as registry key names do.
         /// </summary>
         private static string ConstructNewRegistrySubKeyName(string subKeyNamePrefix,
             ICollection<string> names)
@@ -1723,7 +1724,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
             {
                 result = String.Format(subKeyNamePrefix + "{0:00}", i++);
             }
-            while (names.Contains(result));
+            while (names.Contains(result, StringComparer.OrdinalIgnoreCase));
 
             return result;
         }
@@ -1752,7 +1753,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                 {
                     foreach (string topLevelSubKeyName in topLevelSubKey.GetSubKeyNames())
                     {
-                        if (topLevelSubKeyName.StartsWith(MailboxStoreRegSubKeyNamePrefix))
+                        if (topLevelSubKeyName.StartsWith(MailboxStoreRegSubKeyNamePrefix, StringComparison.OrdinalIgnoreCase))
                         {
                             mailboxStoreSubKey = topLevelSubKey.OpenSubKey(topLevelSubKeyName, false);
                             if (mailboxStoreSubKey != null)
@@ -1765,7 +1766,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                                 {
                                     foreach (string subKeyName in mailboxStoreSubKey.GetSubKeyNames())
                                     {
-                                        if (subKeyName.StartsWith(AddinConfiguration.SmtpAddressRegSubKeyNamePrefix))
+                                        if (subKeyName.StartsWith(AddinConfiguration.SmtpAddressRegSubKeyNamePrefix, StringComparison.OrdinalIgnoreCase))
                                         {
                                             smtpAddressSubKey = mailboxStoreSubKey.OpenSubKey(subKeyName, false);
                                             if (smtpAddressSubKey != null)
