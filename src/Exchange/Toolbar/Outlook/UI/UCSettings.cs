@@ -148,6 +148,12 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
                 }
             }
 
+            // The stored choices are read first: filling the combos fires their bound handlers,
+            // which write the first entries into AddinConfiguration.
+            var updateType = AddinConfiguration.UpdateType;
+            var synchronizationInterval = AddinConfiguration.SynchronizationInterval;
+            var primaryOwnerOfSettings = AddinConfiguration.PrimaryOwnerOfSettings;
+
             // Fills every combo box. The selections below depend on the items existing, so this
             // call must come first.
             SetTextResources();
@@ -176,7 +182,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
             // UpdateAutomatically, 2 NeverUpdate. Setting SelectedIndex raises
             // SelectedIndexChanged, which writes the value back and starts update-check handling.
             // An unlisted enum value keeps the index restored by SetTextResources.
-            switch(AddinConfiguration.UpdateType)
+            switch(updateType)
             {
                 case ToolbarClientUpdateTypeEnum.AskFirst:
                     {
@@ -197,7 +203,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
 
             // Positions 0 to 5 must match the entry order of multi-entry text 45 and the switch in
             // the interval change handler. Setting the index also raises that handler.
-            switch (AddinConfiguration.SynchronizationInterval)
+            switch (synchronizationInterval)
             {
                 case ToolbarClientSynchronizationTypeEnum.NeverSynchronize:
                     {
@@ -233,7 +239,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
 
 
             // Positions must match multi-entry text 47: 0 Toolbar, 1 Server.
-            switch (AddinConfiguration.PrimaryOwnerOfSettings)
+            switch (primaryOwnerOfSettings)
             {
                 case ToolbarClientPrimaryOwnerOfSettingsEnum.Toolbar:
                     {

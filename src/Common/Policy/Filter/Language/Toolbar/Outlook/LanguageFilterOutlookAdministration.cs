@@ -98,13 +98,15 @@ namespace PellaLor.Common.Policy.Filter.Language.Toolbar.Outlook
 
     /// <summary>
     /// The getter builds a new settings object from the controls each time. Only FilterState and
-    /// LanguageIDs come from the page.
+    /// LanguageIDs come from the page; SupportedLanguages is kept from the settings given.
     /// </summary>
     public override PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook.IMailFilterUserSettingsOutlookToolbar FilterSettings
     {
       get
       {
         LanguageFilterUserSettings returnValue = new LanguageFilterUserSettings();
+        if (base.FilterSettings is LanguageFilterUserSettings settings)
+          returnValue.SupportedLanguages = settings.SupportedLanguages;
 
         // This is the fallback when neither radio is checked.
         returnValue.FilterState = 1;

@@ -667,6 +667,7 @@ namespace PellaLor.Common.Policy.Filter.Sender.Toolbar.Outlook
 			this._chkWhitelistEmailAddressOnUnblock.TabIndex = 21;
 			this._chkWhitelistEmailAddressOnUnblock.Text = "Whitelist e-mail address on unblock";
 			this._chkWhitelistEmailAddressOnUnblock.UseVisualStyleBackColor = true;
+			this._chkWhitelistEmailAddressOnUnblock.Click += delegate { DataChanged = true; };
 			// 
 			// SenderFilterOutlookAdministration
 			// 

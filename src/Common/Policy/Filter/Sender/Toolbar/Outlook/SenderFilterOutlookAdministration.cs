@@ -611,8 +611,8 @@ namespace PellaLor.Common.Policy.Filter.Sender.Toolbar.Outlook
                          }
 
                          // The list counts as changed only if at least one entry was actually
-                         // added.
-                         DataChanged = hasUpdatedList;
+                         // added; an import that adds nothing keeps earlier changes marked.
+                         DataChanged |= hasUpdatedList;
                     }
                }
           }
