@@ -158,9 +158,11 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             control.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new[] { sender, e });
         }
 
-        // Picks the file in the file dialog the action opens, as a user would.
+        // Picks the file in the file dialog the action opens, as a user would. The dialog opens in
+        // the file's own folder: Mono's dialog can hang on closing while it draws image thumbnails.
         private static void ChoosingFile(FileDialog dialog, string path, Action action)
         {
+            dialog.InitialDirectory = Path.GetDirectoryName(path);
             OnDialogs(form =>
             {
                 Field<ComboBox>(dialog, "fileNameComboBox").Text = path;
@@ -371,7 +373,8 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         [Fact]
         public void SenderFilterImportTakesNewValidEntriesAndExportWritesThemBack()
         {
-            string file = Path.GetTempFileName();
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            string file = Path.Combine(Directory.CreateDirectory(folder).FullName, "list.txt");
             var settings = new SenderFilterUserSettings { UserBlackListEmails = new[] { "spam@example.com" } };
             using (var form = new Form())
             using (var administration = new SenderFilterOutlookAdministration { FilterSettings = settings })
@@ -394,7 +397,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
                 ChoosingFile(Field<SaveFileDialog>(administration, "_dlgSaveFile"), file, () => Handle(administration, "OnExportLinkClicked", Field<LinkLabel>(administration, "_lnkWhitelistEmailsExport"), null));
                 Assert.Equal("a@x.com;b@y.org", File.ReadAllText(file));
             }
-            File.Delete(file);
+            Directory.Delete(folder, true);
         }
 
         [Fact]
