@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using PellaLor.Common.Resources.Text;
+using PellaLor.Exchange.Toolbar.Outlook.Resources.Text;
 using Xunit;
 
 namespace PellaLor.Exchange.Toolbar.Outlook.Tests
@@ -71,6 +72,26 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         {
             Assert.Equal("en", TextResource.ISO639_1_LanguageCode(2057));
             Assert.Equal("de", TextResource.ISO639_1_LanguageCode(1031));
+        }
+
+        [Fact]
+        public void AddinTextsTakeTheirCallersArgumentsAndSplitIntoTheSettingsChoices()
+        {
+            string productName = Outlook.AddinConfiguration.ProductName;
+
+            string cacheMode = AddinModuleTextResources.GetText(2057, AddinModuleTextResources.TextIDCacheModeWarningDescription);
+            Assert.StartsWith(productName + " has detected that your Outlook is communicating with Exchange using the <i><b>Cache Mode</b></i> setting.<br/><br/>", cacheMode);
+            Assert.EndsWith("occasionally.<br/><br/>Disable Cache Mode?", cacheMode);
+
+            Assert.Equal(new[] { "Ask me first", "Update automatically", "Never update" }, AddinModuleTextResources.GetMultipleEntryText(2057, AddinModuleTextResources.TextIDUpdateTypeChoices));
+            Assert.Equal(6, AddinModuleTextResources.GetMultipleEntryText(2057, AddinModuleTextResources.TextIDSynchronizationIntervalChoices).Length);
+            Assert.Equal(new[] { "Toolbar", "Server" }, AddinModuleTextResources.GetMultipleEntryText(2057, AddinModuleTextResources.TextIDPrimaryOwnerOfSettingsChoices));
+
+            // The explanations are built from their own texts, the extended one on top of the other.
+            string why = AddinModuleTextResources.GetText(2057, AddinModuleTextResources.WhyAmISeeingThisExplanation);
+            Assert.StartsWith(productName, why);
+            Assert.StartsWith(why, AddinModuleTextResources.GetText(2057, AddinModuleTextResources.WhyAmISeeingThisExplanationExtended));
+            Assert.DoesNotContain("statistics", why);
         }
     }
 }
