@@ -70,7 +70,7 @@ namespace PellaLor.Common.IO {
             // "C:\\logs\\\\" become "C:\\logs\\". A null logPath throws here.
             while (this._logPath.EndsWith("\\", StringComparison.Ordinal))
                 this._logPath = this._logPath.Remove(this._logPath.Length - 1);
-            this._logPath += "\\";
+            this._logPath += Path.DirectorySeparatorChar;
 
             // FilePrefix must be set after _logPath is normalized, since its setter builds
             // _preparedLogPath from it.

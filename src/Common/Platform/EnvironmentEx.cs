@@ -295,7 +295,7 @@ namespace PellaLor.Common.Platform
                     {
                         // GetVersionEx returns nonzero on success; only exactly 1 is taken as
                         // success here.
-                        _osInfoGenerated = (GetVersionEx(ref _osVersionInfo) == 1);
+                        try { _osInfoGenerated = (GetVersionEx(ref _osVersionInfo) == 1); } catch { }
                     }
                 }
                 return _osVersionInfo;

@@ -43,7 +43,7 @@ namespace PellaLor.Common.Interop.Win32
                 {
                     // Releases only the runtime wrapper reference held here; the returned
                     // remaining count is ignored.
-                    Marshal.ReleaseComObject(_instance);
+                    if (Marshal.IsComObject(_instance)) Marshal.ReleaseComObject(_instance);
                     _instance = default(T);
                 }
             }

@@ -1382,7 +1382,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                     // does not disturb the enumeration.
                     foreach (string subKeyName in mailboxHostingSubKey.GetSubKeyNames())
                     {
-                        if (subKeyName.StartsWith(MailboxStoreRegSubKeyNamePrefix))
+                        if (subKeyName.StartsWith(MailboxStoreRegSubKeyNamePrefix, StringComparison.OrdinalIgnoreCase))
                         {
                             bool found = false;
 
@@ -1437,7 +1437,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                                             foreach (string mailboxStoreSubKeyName
                                                 in mailboxStoreHostingSubKey.GetSubKeyNames())
                                             {
-                                                if (mailboxStoreSubKeyName.StartsWith(SmtpAddressRegSubKeyNamePrefix))
+                                                if (mailboxStoreSubKeyName.StartsWith(SmtpAddressRegSubKeyNamePrefix, StringComparison.OrdinalIgnoreCase))
                                                 {
                                                     bool bFound = false;
 
@@ -1661,7 +1661,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                 {
                     foreach (string subKeyName in mailboxHostingSubKey.GetSubKeyNames())
                     {
-                        if (subKeyName.StartsWith(MailboxStoreRegSubKeyNamePrefix))
+                        if (subKeyName.StartsWith(MailboxStoreRegSubKeyNamePrefix, StringComparison.OrdinalIgnoreCase))
                         {
                             mailboxStoreHostingSubKey = mailboxHostingSubKey.OpenSubKey(
                                 subKeyName, false);
@@ -1723,7 +1723,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
             {
                 result = String.Format(subKeyNamePrefix + "{0:00}", i++);
             }
-            while (names.Contains(result));
+            while (System.Linq.Enumerable.Contains(names, result, StringComparer.OrdinalIgnoreCase));
 
             return result;
         }
@@ -1752,7 +1752,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                 {
                     foreach (string topLevelSubKeyName in topLevelSubKey.GetSubKeyNames())
                     {
-                        if (topLevelSubKeyName.StartsWith(MailboxStoreRegSubKeyNamePrefix))
+                        if (topLevelSubKeyName.StartsWith(MailboxStoreRegSubKeyNamePrefix, StringComparison.OrdinalIgnoreCase))
                         {
                             mailboxStoreSubKey = topLevelSubKey.OpenSubKey(topLevelSubKeyName, false);
                             if (mailboxStoreSubKey != null)
@@ -1765,7 +1765,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                                 {
                                     foreach (string subKeyName in mailboxStoreSubKey.GetSubKeyNames())
                                     {
-                                        if (subKeyName.StartsWith(AddinConfiguration.SmtpAddressRegSubKeyNamePrefix))
+                                        if (subKeyName.StartsWith(AddinConfiguration.SmtpAddressRegSubKeyNamePrefix, StringComparison.OrdinalIgnoreCase))
                                         {
                                             smtpAddressSubKey = mailboxStoreSubKey.OpenSubKey(subKeyName, false);
                                             if (smtpAddressSubKey != null)

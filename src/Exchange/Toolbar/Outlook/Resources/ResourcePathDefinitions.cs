@@ -63,7 +63,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Resources
             // The relative part is built by string concatenation, so the argument must not start
             // with a backslash. Path.Combine would otherwise treat it as rooted and drop
             // ResourcePath.
-            return Path.Combine(AddinConfiguration.ResourcePath, @"SolutionSpecific\SFEXSRV\" + WhitelabelConfiguration.PartnerID.ToString() + @"\" + resourcePath);
+            return Path.Combine(AddinConfiguration.ResourcePath, (@"SolutionSpecific\SFEXSRV\" + WhitelabelConfiguration.PartnerID.ToString() + @"\" + resourcePath).Replace('\\', Path.DirectorySeparatorChar));
         }
 
         /// <summary>

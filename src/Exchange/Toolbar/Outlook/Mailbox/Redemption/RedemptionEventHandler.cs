@@ -118,7 +118,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
             }
             finally
             {
-                if (folder != null)
+                if (folder != null && Marshal.IsComObject(folder))
                 {
                     Marshal.ReleaseComObject(folder);
                     folder = null;
