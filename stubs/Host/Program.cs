@@ -1,0 +1,61 @@
+// The start (stubs/Host, Host.exe), standing in for Outlook with Add-in Express loading the add-in (no Office host
+// here): writes the installer's registry key, reads the mail profile file, starts the stand-in for the product's
+// Exchange-side service, loads the add-in and shows the explorer window; closing it unloads the add-in.
+// Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only]
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Stubs.Mail;
+
+namespace Stubs.Host {
+    public static class Program {
+        private const string Usage = "Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only]";
+
+        [STAThread]
+        public static int Main(string[] args) {
+            string profileFile = null;
+            string hostVersion = "16.0.0.0";
+            List<string> disabled = new List<string>();
+            bool mailOnly = false;
+            for (int index = 0; index < args.Length; index++) {
+                string arg = args[index];
+                if (arg == "--outlook" && index + 1 < args.Length && (args[index + 1].StartsWith("16") || args[index + 1].StartsWith("12"))) {
+                    hostVersion = args[++index].Substring(0, 2) + ".0.0.0";
+                } else if (arg == "--disable" && index + 1 < args.Length) {
+                    disabled.Add(args[++index]);
+                } else if (arg == "--mail-only") {
+                    mailOnly = true;
+                } else if (!arg.StartsWith("--") && profileFile == null) {
+                    profileFile = arg;
+                } else {
+                    Console.Error.WriteLine(Usage);
+                    return 2;
+                }
+            }
+            if (profileFile == null) {
+                Console.Error.WriteLine(Usage);
+                return 2;
+            }
+
+            AddinHost.EnsureRegistryKey();
+            Profile profile = ProfileLoader.Load(profileFile);
+            Store mailbox = profile.DefaultStore;
+            using (ToolbarService service = new ToolbarService(profile, mailbox != null ? mailbox.ServerName : null, Console.Out) { MailOnly = mailOnly }) {
+                service.DisabledAddresses.UnionWith(disabled);
+                service.Start();
+
+                Application.EnableVisualStyles();
+                AddinHost host = new AddinHost(profile, hostVersion);
+                using (ExplorerForm form = new ExplorerForm(host)) {
+                    IntPtr handle = form.Handle;
+                    host.Start();
+                    Console.WriteLine("[host] add-in loaded (Outlook " + hostVersion + ", profile \"" + profile.Name + "\")");
+                    form.ShowAddinControls();
+                    Application.Run(form);
+                }
+                Console.WriteLine("[host] add-in unloaded");
+            }
+            return 0;
+        }
+    }
+}
