@@ -158,7 +158,9 @@ namespace Stubs.Host {
                 }
                 item = dropDown;
             } else if (advanced != null && advanced.Control != null) {
-                item = new ToolStripControlHost(advanced.Control) { AutoSize = false, Size = advanced.Control.Size };
+                Panel frame = new Panel { Size = advanced.Control.Size, Margin = Padding.Empty };
+                frame.Controls.Add(advanced.Control);
+                item = new ToolStripControlHost(frame) { AutoSize = false, Size = frame.Size };
                 Register(() => {
                     item.Available = advanced.Visible;
                     item.Enabled = advanced.Enabled;

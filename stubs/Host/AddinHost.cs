@@ -7,6 +7,7 @@ using System.IO;
 using AddinExpress.MSO;
 using Microsoft.Win32;
 using Outlook;
+using PellaLor.Common.Threading;
 using PellaLor.Exchange.Toolbar.Outlook;
 using Stubs.Mail;
 
@@ -71,6 +72,17 @@ namespace Stubs.Host {
             }
             Explorer.CurrentFolder = folder;
             Explorer.SetSelection(new StoredMessage[0]);
+        }
+
+        /// <summary>
+        /// What the end of Outlook's process does to the add-in: its timer thread (TaskTimer, which outlives the
+        /// add-in) stops. Mono would otherwise stop it from its finalizer at exit, which hangs the exit for 40 seconds.
+        /// </summary>
+        public static void EndProcess() {
+            TaskTimer timer = TaskTimer.Current;
+            if (timer != null) {
+                timer.Dispose();
+            }
         }
 
         /// <summary>Unloads the add-in, as Add-in Express does when Outlook closes.</summary>

@@ -53,8 +53,9 @@ namespace Stubs.Host {
                     form.ShowAddinControls();
                     Application.Run(form);
                 }
-                Console.WriteLine("[host] add-in unloaded");
+                Console.WriteLine("[host] AddinFinalize raised, add-in module disposed");
             }
+            AddinHost.EndProcess();
             return 0;
         }
     }

@@ -1475,7 +1475,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                         // The classic popup caption is padded with a leading space and a trailing
                         // "...". SetTextResources builds the same form, so later language changes
                         // keep it.
-                        _adxCmdBarMainMore.Caption = " " + _adxCmdBarMainMore.Caption + "...";
+                        _adxCmdBarMainMore.Caption = " " + AddinModuleTextResources.GetText(AddinConfiguration.LanguageID, AddinModuleTextResources.SID.More) + "...";
 
                         // Context menu
                         _adxContextMenuBtnWhitelistDomain.ImageList = _imgList16x16;
@@ -2017,7 +2017,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
 
                 SingletonDisposer.Current.Dispose();
 
-                if (_fixForIssueInOutlook != null)
+                if (_fixForIssueInOutlook != null && Marshal.IsComObject(_fixForIssueInOutlook))
                 {
 					Marshal.ReleaseComObject(_fixForIssueInOutlook);
 					_fixForIssueInOutlook = null;
