@@ -2046,7 +2046,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
             }
             finally
             {
-                if (newFolder != null)
+                if (newFolder != null && Marshal.IsComObject(newFolder))
                 {
                     Marshal.ReleaseComObject(newFolder);
                     newFolder = null;
