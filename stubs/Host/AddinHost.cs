@@ -46,7 +46,8 @@ namespace Stubs.Host {
         public static void EnsureRegistryKey() {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryPath)) {
                 if (key.GetValue("InstallationPath") == null) {
-                    key.SetValue("InstallationPath", Path.GetDirectoryName(typeof(AddinModule).Assembly.Location));
+                    // CodeBase: where the add-in was loaded from, also when the runtime runs a shadow copy of it.
+                    key.SetValue("InstallationPath", Path.GetDirectoryName(new Uri(typeof(AddinModule).Assembly.CodeBase).LocalPath));
                 }
             }
         }

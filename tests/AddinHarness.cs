@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using AddinExpress.MSO;
+using Microsoft.Win32;
+using Stubs.Host;
+using Stubs.Mail;
+using Xunit;
+
+namespace PellaLor.Exchange.Toolbar.Outlook.Tests
+{
+    /// <summary>
+    /// Tests that start the add-in share the registry, the service port and the add-in's process-wide singletons,
+    /// so they run one at a time.
+    /// </summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
+    public sealed class AddinHostCollection
+    {
+        public const string Name = "Add-in host";
+    }
+
+    /// <summary>What one start left: the registry state of the address, the main ribbon's buttons, the service's log.</summary>
+    [Serializable]
+    public sealed class StartReport
+    {
+        public string ToolbarEnabled;
+        public Dictionary<string, bool> ButtonEnabled = new Dictionary<string, bool>();
+        public List<string> Requests = new List<string>();
+    }
+
+    /// <summary>
+    /// Starts the add-in as stubs/Host does (registry key, mail profile, service stand-in, the Add-in Express life
+    /// cycle), without its window. Each start runs in an AppDomain of its own, as each Outlook process loads the add-in
+    /// once: AddinFinalize ends its singletons for good.
+    /// </summary>
+    public static class AddinHarness
+    {
+        public static StartReport Start(string address, string expectedToolbarEnabled, params string[] disabledAddresses)
+        {
+            AppDomainSetup current = AppDomain.CurrentDomain.SetupInformation;
+            AppDomain domain = AppDomain.CreateDomain("Outlook", null, new AppDomainSetup { ApplicationBase = current.ApplicationBase, ConfigurationFile = current.ConfigurationFile });
+            try
+            {
+                var start = (AddinStart)domain.CreateInstanceAndUnwrap(typeof(AddinStart).Assembly.FullName, typeof(AddinStart).FullName);
+                return start.Run(address, expectedToolbarEnabled, disabledAddresses);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+    }
+
+    /// <summary>The start inside its AppDomain.</summary>
+    public sealed class AddinStart : MarshalByRefObject
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
+
+        /// <summary>Starts, waits until the registry holds the expected ToolbarEnabled and the buttons follow it, unloads.</summary>
+        public StartReport Run(string address, string expectedToolbarEnabled, string[] disabledAddresses)
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(AddinHost.RegistryPath, false);
+            AddinHost.EnsureRegistryKey();
+            Profile profile = ProfileLoader.Parse(new[]
+            {
+                "store: exchange", "owner: Test User <" + address + ">",
+                "folder: Inbox", "mail: Spammer <spam@example.test>", "subject: Offer", "body: Buy now"
+            });
+            ToolbarService service = StartService(profile);
+            service.DisabledAddresses.UnionWith(disabledAddresses);
+            var report = new StartReport();
+            var host = new AddinHost(profile, "16.0.0.0");
+            try
+            {
+                host.Start();
+                bool enabled = expectedToolbarEnabled == "1";
+                Func<bool> reached = () => ToolbarEnabled(address) == expectedToolbarEnabled && Button(host, "Block").Enabled == enabled;
+                WaitFor(reached);
+                // A late message of the add-in could still change the buttons: the state must hold a moment.
+                Stopwatch settle = Stopwatch.StartNew();
+                while (settle.ElapsedMilliseconds < 300 && reached())
+                {
+                    Pump();
+                }
+                report.ToolbarEnabled = ToolbarEnabled(address);
+                foreach (string caption in new[] { "Block", "Unblock", "More", "Empty SPAM folder" })
+                {
+                    report.ButtonEnabled[caption] = Button(host, caption).Enabled;
+                }
+                report.Requests.AddRange(service.Requests.Select(request => request.Via + " " + request.CommandType + " " + request.Address + " " + request.Answer));
+                return report;
+            }
+            finally
+            {
+                host.Stop();
+                service.Dispose();
+                AddinHost.EndProcess();
+            }
+        }
+
+        /// <summary>The service on a free loopback address 127.0.0.x, which the profile's mailbox names as its server.</summary>
+        private static ToolbarService StartService(Profile profile)
+        {
+            var random = new Random();
+            for (int attempt = 0; ; attempt++)
+            {
+                string server = "127.0.0." + random.Next(2, 255);
+                profile.DefaultStore.ServerName = server;
+                var service = new ToolbarService(profile, server, TextWriter.Null);
+                try
+                {
+                    service.Start();
+                    return service;
+                }
+                catch (Exception) when (attempt < 20)
+                {
+                    service.Dispose();
+                }
+            }
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            Stopwatch waited = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (waited.Elapsed > Timeout)
+                {
+                    throw new TimeoutException("The add-in did not reach the expected state in time");
+                }
+                Pump();
+            }
+        }
+
+        private static void Pump()
+        {
+            Application.DoEvents();
+            Thread.Sleep(10);
+        }
+
+        /// <summary>A control of the main (explorer) ribbon by its caption, menus searched too.</summary>
+        private static ADXRibbonComponent Button(AddinHost host, string caption)
+        {
+            IEnumerable<ADXRibbonComponent> controls = host.Module.GetContainer().Components.OfType<ADXRibbonTab>()
+                .Where(tab => (tab.Ribbons & ADXRibbons.msrOutlookExplorer) != 0)
+                .SelectMany(tab => tab.Controls.OfType<ADXRibbonGroup>())
+                .SelectMany(group => group.Controls);
+            controls = controls.Concat(controls.OfType<ADXRibbonMenu>().SelectMany(menu => menu.Controls));
+            return controls.First(control => control.Caption == caption);
+        }
+
+        /// <summary>The add-in's ToolbarEnabled value under the MailboxStoreNN\SmtpAddressNN key of the address.</summary>
+        private static string ToolbarEnabled(string address)
+        {
+            using (RegistryKey top = Registry.CurrentUser.OpenSubKey(AddinHost.RegistryPath))
+            {
+                foreach (string store in top.GetSubKeyNames())
+                {
+                    using (RegistryKey storeKey = top.OpenSubKey(store))
+                    {
+                        foreach (string name in storeKey.GetSubKeyNames())
+                        {
+                            using (RegistryKey key = storeKey.OpenSubKey(name))
+                            {
+                                if (string.Equals(key.GetValue("SmtpAddress") as string, address, StringComparison.OrdinalIgnoreCase))
+                                {
+                                    return key.GetValue("ToolbarEnabled") as string;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            return null;
+        }
+    }
+}
