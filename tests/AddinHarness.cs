@@ -58,7 +58,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
     /// <summary>The start inside its AppDomain.</summary>
     public sealed class AddinStart : MarshalByRefObject
     {
-        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
         /// <summary>Starts, waits until the registry holds the expected ToolbarEnabled and the buttons follow it, unloads.</summary>
         public StartReport Run(string address, string expectedToolbarEnabled, string[] disabledAddresses)

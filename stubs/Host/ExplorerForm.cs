@@ -191,7 +191,11 @@ namespace Stubs.Host {
         public InspectorForm(AddinHost host, StoredMessage message) {
             _host = host;
             _inspector = new Inspector(host.Application, message);
-            _inspector.Closed += (sender, e) => BeginInvoke(new MethodInvoker(Close));
+            _inspector.Closed += (sender, e) => {
+                if (IsHandleCreated && !IsDisposed) {
+                    BeginInvoke(new MethodInvoker(Close));
+                }
+            };
             Text = (message.Subject ?? string.Empty) + " - Message";
             Size = new Size(720, 480);
             TextBox body = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Text = message.Body ?? string.Empty };
