@@ -25,12 +25,7 @@ using Xunit;
 namespace PellaLor.Exchange.Toolbar.Outlook.Tests
 {
     // The add-in's singletons and registry key are process-wide: these tests run alone.
-    [CollectionDefinition("Add-in singletons and registry", DisableParallelization = true)]
-    public class AddinStateCollection
-    {
-    }
-
-    [Collection("Add-in singletons and registry")]
+    [Collection(AddinHostCollection.Name)]
     public class ConfigurationDialogTests : IDisposable
     {
         private const string KEY = @"Software\PellaLor Enterprise\Exchange\Toolbar\Outlook";
