@@ -20,7 +20,7 @@ namespace PellaLor.Common.Datatypes
         protected Thread[] _wrkThread;
         private bool _disposed;
         private bool _isStopped;
-        protected readonly object SyncObject;
+        protected readonly object SyncObject = new object();
         /// <summary>
         /// The count is kept next to the queue because the items are dequeued under the same lock,
         /// and Count reads it without locking.

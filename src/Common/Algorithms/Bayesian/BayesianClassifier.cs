@@ -12,14 +12,14 @@ namespace PellaLor.Common.Algorithms.Bayesian
     [System.Runtime.InteropServices.ComVisible(false)]
     public sealed class BayesianClassifier : Data.Settings, IDisposable
     {
-        private Dictionary<WordKey, int> _spam;
-        private Dictionary<WordKey, int> _ham;
+        private Dictionary<WordKey, int> _spam = new Dictionary<WordKey, int>();
+        private Dictionary<WordKey, int> _ham = new Dictionary<WordKey, int>();
         private int _spamMessageCount;
         private int _hamMessageCount;
         private int _spamMultiplier;
         private int _hamMultiplier;
         private int _maxMessageByteSize;
-        private IReaderWriterLock SyncObject;
+        private IReaderWriterLock SyncObject = new SpinReaderWriterLock();
 
         /// <summary>
         /// Versions 1 and 2 share the same leading layout, and version 2 adds one trailing field.
