@@ -207,7 +207,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         }
     }
 
-    [Collection("Add-in singletons and registry")]
+    [Collection(AddinHostCollection.Name)]
     public class ExceptionLogTests
     {
         // A log as a product would derive one; it writes to neither the file nor the event log.
