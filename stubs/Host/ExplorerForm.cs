@@ -125,7 +125,7 @@ namespace Stubs.Host {
         private void ShowItems() {
             Folder folder = _host.Explorer.CurrentFolder;
             IList<StoredMessage> messages = folder != null ? folder.Messages : new StoredMessage[0];
-            string shown = (folder != null ? folder.EntryID : string.Empty) + string.Concat(messages.Select(message => message.EntryID + message.UnRead));
+            string shown = (folder != null ? folder.EntryID : string.Empty) + string.Concat(messages.Select(message => message.EntryID + message.UnRead)) + (folder != null && folder.Store.IsCached);
             if (shown == _shown) {
                 return;
             }
@@ -143,7 +143,8 @@ namespace Stubs.Host {
             }
             _items.EndUpdate();
             _host.Explorer.SetSelection(Selected());
-            _status.Text = (folder != null ? folder.Store.Name + " \\ " + folder.Name : string.Empty) + " - " + messages.Count + " item(s)";
+            _status.Text = (folder != null ? folder.Store.Name + " \\ " + folder.Name : string.Empty) + " - " + messages.Count + " item(s)"
+                + (folder != null && folder.Store.IsCached ? " - Exchange cached mode" : string.Empty);
         }
 
         private List<StoredMessage> Selected() {

@@ -57,6 +57,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
         private const int WM_APPLY_MAIL_ACTIONS_IN_EXPLORER_WINDOW = WM_USER + 1009;
         private const int WM_START_APPLY_MAIL_ACTIONS_IN_EXPLORER_WINDOW = WM_USER + 1010;
         private const int WM_STOP_APPLY_MAIL_ACTIONS_IN_EXPLORER_WINDOW = WM_USER + 1011;
+        private const int WM_SHOW_CACHE_MODE_WARNING = WM_USER + 1012;
 
         private bool _imageListInitialized;
         private int _blockIconIdx;
@@ -1600,6 +1601,10 @@ namespace PellaLor.Exchange.Toolbar.Outlook
             if (hostVersion != HostVersionEnum.NotRunningInsideOutlook)
             {
                 var settings = ObjectContainer.ResolveSingleton<SettingsManager>(true);
+                if (!AddinConfiguration.DoNotShowCacheModeWarning && settings.IsExchangeStoreWithCacheMode(settings.CurrentMailboxStoreIdAndType.First))
+                {
+                    SendMessage(WM_SHOW_CACHE_MODE_WARNING, IntPtr.Zero, IntPtr.Zero);
+                }
                 if(settings.FastStartup())
                 {
                     AsynchroniousInvoke.FireAndForget(EnableEventHandling);
@@ -1836,6 +1841,17 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                 // Cleared only after the dialog closes, so the notice shows once per
                 // configuration.
                 AddinConfiguration.FirstTimeStartup = false;
+            }
+            else if (e != null && e.Message == WM_SHOW_CACHE_MODE_WARNING)
+            {
+                using (var frm = new CacheModeWarning())
+                {
+                    ShowDialog(frm, ButtonClickViewOriginatorEnum.Explorer);
+                    if (frm.DialogResult == DialogResult.Yes)
+                    {
+                        ObjectContainer.ResolveSingleton<SettingsManager>(true).SetExchangeCacheMode(ExchangeCacheModeEnum.Disabled);
+                    }
+                }
             }
             else if (e != null && e.Message == WM_CHECK_WITH_SERVER_IF_ENABLED)
             {
