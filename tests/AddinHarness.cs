@@ -103,7 +103,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         }
 
         /// <summary>The service on a free loopback address 127.0.0.x, which the profile's mailbox names as its server.</summary>
-        private static ToolbarService StartService(Profile profile)
+        internal static ToolbarService StartService(Profile profile)
         {
             var random = new Random();
             for (int attempt = 0; ; attempt++)
@@ -123,7 +123,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             }
         }
 
-        private static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             Stopwatch waited = Stopwatch.StartNew();
             while (!condition())
@@ -136,14 +136,14 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             }
         }
 
-        private static void Pump()
+        internal static void Pump()
         {
             Application.DoEvents();
             Thread.Sleep(10);
         }
 
         /// <summary>A control of the main (explorer) ribbon by its caption, menus searched too.</summary>
-        private static ADXRibbonComponent Button(AddinHost host, string caption)
+        internal static ADXRibbonComponent Button(AddinHost host, string caption)
         {
             IEnumerable<ADXRibbonComponent> controls = host.Module.GetContainer().Components.OfType<ADXRibbonTab>()
                 .Where(tab => (tab.Ribbons & ADXRibbons.msrOutlookExplorer) != 0)
