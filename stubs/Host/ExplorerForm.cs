@@ -70,6 +70,12 @@ namespace Stubs.Host {
             _timer.Start();
         }
 
+        /// <summary>A strip of the host's own beside the add-in's controls.</summary>
+        public void AddToolStrip(ToolStrip strip) {
+            AddinControls.Layout(strip);
+            _ribbon.Controls.Add(strip);
+        }
+
         protected override void OnHandleCreated(EventArgs e) {
             base.OnHandleCreated(e);
             _host.Explorer.WindowHandle = Handle;

@@ -1,15 +1,18 @@
 // The start (stubs/Host, Host.exe), standing in for Outlook with Add-in Express loading the add-in (no Office host
 // here): writes the installer's registry key, reads the mail profile file, starts the stand-in for the product's
 // Exchange-side service, loads the add-in and shows the explorer window; closing it unloads the add-in.
-// Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only]
+// Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only] [--setting LINE]... [--logo BMP-FILE]
+//        [--listen ADDRESS]... [--sync-seconds N] [--browser PROGRAM]
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 using Stubs.Mail;
 
 namespace Stubs.Host {
     public static class Program {
-        private const string Usage = "Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only]";
+        private const string Usage = "Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only] [--setting LINE]... [--logo BMP-FILE]"
+            + " [--listen ADDRESS]... [--sync-seconds N] [--browser PROGRAM]";
 
         [STAThread]
         public static int Main(string[] args) {
@@ -17,6 +20,11 @@ namespace Stubs.Host {
             string hostVersion = "16.0.0.0";
             List<string> disabled = new List<string>();
             bool mailOnly = false;
+            List<string> settings = new List<string>();
+            List<string> listen = new List<string>();
+            int? syncSeconds = null;
+            string browser = null;
+            int number;
             for (int index = 0; index < args.Length; index++) {
                 string arg = args[index];
                 if (arg == "--outlook" && index + 1 < args.Length && (args[index + 1].StartsWith("16") || args[index + 1].StartsWith("12"))) {
@@ -25,6 +33,17 @@ namespace Stubs.Host {
                     disabled.Add(args[++index]);
                 } else if (arg == "--mail-only") {
                     mailOnly = true;
+                } else if (arg == "--setting" && index + 1 < args.Length) {
+                    settings.Add(args[++index]);
+                } else if (arg == "--logo" && index + 1 < args.Length) {
+                    settings.Add("toolbarimg=" + Convert.ToBase64String(File.ReadAllBytes(args[++index])));
+                } else if (arg == "--listen" && index + 1 < args.Length) {
+                    listen.Add(args[++index]);
+                } else if (arg == "--sync-seconds" && index + 1 < args.Length && int.TryParse(args[index + 1], out number)) {
+                    syncSeconds = number;
+                    index++;
+                } else if (arg == "--browser" && index + 1 < args.Length) {
+                    browser = Path.GetFullPath(args[++index]);
                 } else if (!arg.StartsWith("--") && profileFile == null) {
                     profileFile = arg;
                 } else {
@@ -38,19 +57,40 @@ namespace Stubs.Host {
             }
 
             AddinHost.EnsureRegistryKey();
+            HostSettings.SetSynchronizationDelay(syncSeconds);
+            if (browser != null) {
+                HostSettings.SetDefaultBrowser(browser);
+            }
             Profile profile = ProfileLoader.Load(profileFile);
             Store mailbox = profile.DefaultStore;
             using (ToolbarService service = new ToolbarService(profile, mailbox != null ? mailbox.ServerName : null, Console.Out) { MailOnly = mailOnly }) {
                 service.DisabledAddresses.UnionWith(disabled);
+                foreach (string line in settings) {
+                    service.Settings.Add(line);
+                }
+                foreach (string address in listen) {
+                    service.ListenAddresses.Add(address);
+                }
                 service.Start();
 
                 Application.EnableVisualStyles();
+                // As Windows Forms does where no handler is set: an exception that a control's handler lets escape is shown
+                // in its dialog (Continue goes on, Quit ends the program). Mono's own default ends the message loop.
+                Application.ThreadException += (sender, e) => {
+                    Console.WriteLine("[host] unhandled exception: " + e.Exception.GetType().FullName + ": " + e.Exception.Message);
+                    using (ThreadExceptionDialog dialog = new ThreadExceptionDialog(e.Exception)) {
+                        if (dialog.ShowDialog() == DialogResult.Abort) {
+                            Application.Exit();
+                        }
+                    }
+                };
                 AddinHost host = new AddinHost(profile, hostVersion);
                 using (ExplorerForm form = new ExplorerForm(host)) {
                     IntPtr handle = form.Handle;
                     host.Start();
                     Console.WriteLine("[host] add-in loaded (Outlook " + hostVersion + ", profile \"" + profile.Name + "\")");
                     form.ShowAddinControls();
+                    form.AddToolStrip(ServiceMenu.Create(service, profile));
                     Application.Run(form);
                 }
                 Console.WriteLine("[host] AddinFinalize raised, add-in module disposed");

@@ -3,9 +3,10 @@
 // add-in sends to its own mailbox (they are not delivered), decodes both with the project's own
 // UserOutlookToolbarConfigurationMailHandler, and answers with the project's own classes: the address's full
 // configuration (system settings, the sender and language lists it keeps per address, statistics counted from the
-// actions it received), or DisableToolbar for an address it is told to disable. Block/Unblock are recorded and
-// counted; EmptyPellaLorFolder empties the user's Junk E-mail folder. With MailOnly it answers every request by a
-// reply mail in the user's Inbox instead. Each request it handled is printed and kept in Requests.
+// actions it received, and the extra settings it is given), or DisableToolbar for an address it is told to disable
+// (also while it runs, SetEnabled). Block/Unblock are recorded and counted; EmptyPellaLorFolder empties the user's
+// Junk E-mail folder. With MailOnly its web proxy refuses the posts and it answers only the system mails, by a reply
+// mail in the user's Inbox. Each request it handled is printed and kept in Requests.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -44,12 +45,36 @@ namespace Stubs.Host {
             _serverName = serverName;
             _out = output ?? TextWriter.Null;
             DisabledAddresses = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            ListenAddresses = new List<string>();
+            Settings = new List<string>();
+        }
+
+        /// <summary>More loopback addresses whose web proxy (port 5000) the service answers too.</summary>
+        public IList<string> ListenAddresses { get; }
+
+        /// <summary>
+        /// Lines added to each configuration: "key=value", a system setting (toolbarimg, toolbarimgurl,
+        /// toolbarclientsynctype, ...), or "{filter-guid}::KEY=VALUE", a list the service holds for every address from
+        /// the start (sender filter UWLE/UWLD/UBLE/UBLD, language filter LCIDS/MODE).
+        /// </summary>
+        public IList<string> Settings { get; }
+
+        /// <summary>The service's decision for the address from now on: its configuration, or DisableToolbar.</summary>
+        public void SetEnabled(string address, bool enabled) {
+            lock (_sync) {
+                if (enabled) {
+                    DisabledAddresses.Remove(address);
+                } else {
+                    DisabledAddresses.Add(address);
+                }
+            }
+            Print("[service] " + address + (enabled ? " enabled" : " disabled"));
         }
 
         /// <summary>Addresses answered with DisableToolbar.</summary>
         public ISet<string> DisabledAddresses { get; }
 
-        /// <summary>Answer only by mail: the web proxy gets "NO RETURN VALUE" and the answer comes as a reply mail.</summary>
+        /// <summary>Answer only by mail: the web proxy refuses the posts (503), the system mails get a reply mail.</summary>
         public bool MailOnly { get; set; }
 
         /// <summary>Raised after each request is handled (on the listener's or the transport's thread).</summary>
@@ -67,11 +92,19 @@ namespace Stubs.Host {
             }
             _listener = new HttpListener();
             _listener.Prefixes.Add("http://" + _serverName + ":" + Port + "/");
+            foreach (string other in ListenAddresses) {
+                if (!IPAddress.TryParse(other, out address) || !IPAddress.IsLoopback(address)) {
+                    throw new ArgumentException("The service stand-in listens on a loopback address only, not on \"" + other + "\"");
+                }
+                _listener.Prefixes.Add("http://" + other + ":" + Port + "/");
+            }
             _listener.Start();
             _thread = new Thread(Listen) { IsBackground = true, Name = "Toolbar service stand-in" };
             _thread.Start();
             _profile.MessageSent += Profile_MessageSent;
-            Print("[service] listening on http://" + _serverName + ":" + Port + "/Toolbar.axd" + (MailOnly ? " (answers by mail only)" : string.Empty));
+            foreach (string prefix in _listener.Prefixes) {
+                Print("[service] listening on " + prefix + "Toolbar.axd" + (MailOnly ? " (answers by mail only)" : string.Empty));
+            }
         }
 
         public void Dispose() {
@@ -115,11 +148,14 @@ namespace Stubs.Host {
             }
             System.Collections.Specialized.NameValueCollection fields = HttpUtility.ParseQueryString(form);
             string smtpAddress = fields["smtp"];
-            byte[] answer = Handle("http", smtpAddress, Convert.FromBase64String(fields["data"] ?? string.Empty));
-            if (answer != null && MailOnly) {
-                ReplyByMail(smtpAddress, answer);
-                answer = null;
+            string url = "http://" + context.Request.Url.Authority + context.Request.Url.AbsolutePath;
+            if (MailOnly) {
+                Print("[service] " + url + " refused the post from " + smtpAddress + " (503): the service answers by mail only");
+                response.StatusCode = 503;
+                response.Close();
+                return;
             }
+            byte[] answer = Handle(url, smtpAddress, Convert.FromBase64String(fields["data"] ?? string.Empty));
             byte[] body;
             if (answer != null) {
                 UserOutlookToolbarConfigurationMailHandler.CreateToolbarFilterConfigurationChangedMail_ViaWebProxy(answer, out body);
@@ -151,7 +187,10 @@ namespace Stubs.Host {
             }
         }
 
-        /// <summary>Decodes a request, acts on each command and builds the answer; null when there is none.</summary>
+        /// <summary>
+        /// Decodes a request that came by "mail" or was posted to the web proxy's URL, acts on each command and builds the
+        /// answer; null when there is none.
+        /// </summary>
         public byte[] Handle(string via, string communicationAddress, byte[] obfuscated) {
             List<string> addresses;
             List<ParsedToolbarCommand> commands;
@@ -174,7 +213,7 @@ namespace Stubs.Host {
                         Conversion.ConvertVersionNumberToLong(ServerVersion),
                         disabled ? string.Empty : Configuration(addresses[index])));
                     request.Answer = disabled ? "DisableToolbar" : "configuration";
-                    Print("[service]   answered " + request.Answer + (MailOnly || via == "mail" ? " by mail" : string.Empty));
+                    Print("[service]   answered " + request.Answer + (via == "mail" ? " by mail" : string.Empty));
                     _requests.Add(request);
                     EventHandler<ServiceRequest> handler = RequestHandled;
                     if (handler != null) {
@@ -186,7 +225,7 @@ namespace Stubs.Host {
         }
 
         private ServiceRequest Act(string via, string communicationAddress, string address, ParsedToolbarCommand command) {
-            ServiceRequest request = new ServiceRequest(via, command.ToolbarCommandType, communicationAddress, address);
+            ServiceRequest request = new ServiceRequest(via == "mail" ? via : "http", command.ToolbarCommandType, communicationAddress, address) { Url = via == "mail" ? null : via };
             foreach (Guid guid in command.FilterGuids) {
                 foreach (KeyValuePair<string, string> pair in command.GetFilterSettings(guid)) {
                     request.DataLines.Add(guid.ToString("B") + "::" + pair.Key + "=" + pair.Value);
@@ -253,6 +292,11 @@ namespace Stubs.Host {
             line("toolbarcommunityprocessed", blocked + unblocked);
             line("toolbarcommunityblocked", blocked);
             line("toolbarcommunitytimestamp", DateTime.UtcNow.ToFileTimeUtc());
+            foreach (string setting in Settings) {
+                if (setting.IndexOf("::", StringComparison.Ordinal) == -1) {
+                    data.Append(SystemSettings + "::" + setting + "\r\n");
+                }
+            }
             data.Append(state.Sender.GetConfigurationAsString());
             data.Append(state.Language.GetConfigurationAsString());
             return data.ToString();
@@ -306,6 +350,21 @@ namespace Stubs.Host {
             if (!_addresses.TryGetValue(address, out state)) {
                 state = new AddressState();
                 state.Language.SupportedLanguages = (int[])SupportedLanguages.Clone();
+                Dictionary<Guid, Dictionary<string, string>> lists = new Dictionary<Guid, Dictionary<string, string>> {
+                    { state.Sender.ModuleGuid, new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase) },
+                    { state.Language.ModuleGuid, new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase) }
+                };
+                foreach (string setting in Settings) {
+                    int separator = setting.IndexOf("::", StringComparison.Ordinal);
+                    int equals = separator != -1 ? setting.IndexOf('=', separator) : -1;
+                    Dictionary<string, string> list;
+                    if (equals != -1 && lists.TryGetValue(new Guid(setting.Substring(0, separator)), out list)) {
+                        list[setting.Substring(separator + 2, equals - separator - 2)] = setting.Substring(equals + 1);
+                    }
+                }
+                bool updated;
+                state.Sender.ProcessToolbarCommand(ToolbarCommandDirectionEnum.ToolbarToServer, null, lists[state.Sender.ModuleGuid], out updated);
+                state.Language.ProcessToolbarCommand(ToolbarCommandDirectionEnum.ToolbarToServer, null, lists[state.Language.ModuleGuid], out updated);
                 _addresses.Add(address, state);
             }
             return state;
@@ -337,6 +396,8 @@ namespace Stubs.Host {
 
         /// <summary>"http" or "mail".</summary>
         public string Via { get; }
+        /// <summary>The web proxy's URL it was posted to (http).</summary>
+        public string Url { get; internal set; }
         public ToolbarCommandTypeEnum CommandType { get; }
         public string CommunicationAddress { get; }
         public string Address { get; }

@@ -28,13 +28,14 @@ namespace PellaLor.Common.Platform.Process
         public static bool LaunchBrowser(string url)
         {
             // Only the default browser is launched, with the URL as its argument; the URL is not
-            // quoted or escaped here. Returns false when no browser was found.
+            // quoted or escaped here. Returns false when no browser was found. The path loses the quotes
+            // GetDefaultBrowser puts around it: FileName is one file name already (Mono quotes it again).
             string browserPath = EnvironmentEx.GetDefaultBrowser();
             if (!string.IsNullOrEmpty(browserPath))
             {
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo()
                 {
-                    FileName = browserPath,
+                    FileName = browserPath.Trim('"'),
                     Arguments = url
                 });
                 return true;

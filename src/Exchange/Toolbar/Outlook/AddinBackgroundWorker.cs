@@ -137,6 +137,9 @@ namespace PellaLor.Exchange.Toolbar.Outlook
 						syncDelay = SYNCHRONIZE_INTERVAL_MILLISECONDS_WHEN_DISABLED;
 					}
 
+					// For a try: the registry value SynchronizationDelaySeconds, when present, replaces the delay.
+					syncDelay = Convert.ToInt32( AddinConfiguration.GetConfigurationValue( "SynchronizationDelaySeconds", Convert.ToString( syncDelay / 1000 ) ) ) * 1000;
+
 					// Sleeps first, so no sync runs at startup. A signalled end event returns true
 					// and leaves the loop; a timeout returns false and lets one sync run.
 					if( _evtEndSettingsSynchronizeThread.WaitOne( syncDelay, false ) )
