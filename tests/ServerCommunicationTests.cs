@@ -10,7 +10,6 @@ using System.Threading;
 using System.Windows.Forms;
 using AddinExpress.MSO;
 using Microsoft.Win32;
-using PellaLor.Common.Datatypes;
 using PellaLor.Common.Diagnostics;
 using PellaLor.Common.Interop.Win32;
 using PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook;
