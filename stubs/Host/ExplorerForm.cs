@@ -224,6 +224,12 @@ namespace Stubs.Host {
             _inspector.WindowHandle = Handle;
         }
 
+        /// <summary>A new inspector is the active one, also where no window manager activates its window.</summary>
+        protected override void OnShown(EventArgs e) {
+            base.OnShown(e);
+            _host.Application.CurrentInspector = _inspector;
+        }
+
         protected override void OnActivated(EventArgs e) {
             base.OnActivated(e);
             _host.Application.CurrentInspector = _inspector;

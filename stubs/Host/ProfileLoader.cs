@@ -92,7 +92,9 @@ namespace Stubs.Host {
                             SenderName = senderName,
                             SenderAddress = senderAddress,
                             SenderAddressType = "SMTP",
-                            SenderSmtpAddress = senderAddress
+                            SenderSmtpAddress = senderAddress,
+                            // A received mail carries the Message-ID its sender's server gave it.
+                            InternetMessageId = "<" + Guid.NewGuid().ToString("N") + "@" + senderAddress.Substring(senderAddress.IndexOf('@') + 1) + ">"
                         };
                         if (!string.IsNullOrEmpty(folder.Store.OwnerSmtpAddress)) {
                             mail.Recipients.Add(folder.Store.OwnerSmtpAddress);
@@ -136,9 +138,12 @@ namespace Stubs.Host {
 
         /// <summary>A path of folder names below the store's top folder ("Inbox", "Inbox/Projects"); missing ones are added.</summary>
         private static Folder FindOrAddFolder(Store store, string path) {
+            // The top folder and the folders below it are no system folders (PR_ATTR_SYSTEM false).
             Folder folder = store.IpmRootFolder;
+            folder.SetProperty(AttributeSystem, false);
             foreach (string name in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)) {
                 folder = folder.FindFolder(name.Trim()) ?? folder.AddFolder(name.Trim());
+                folder.SetProperty(AttributeSystem, false);
             }
             return folder;
         }

@@ -2501,13 +2501,13 @@ namespace PellaLor.Exchange.Toolbar.Outlook
             }
             finally
             {
-                if (senderEntry != null)
+                if (senderEntry != null && Marshal.IsComObject(senderEntry))
                 {
                     Marshal.ReleaseComObject(senderEntry);
                     senderEntry = null;
                 }
                 // Both Redemption objects are released on every path, including an early return.
-                if (safeMailItem != null)
+                if (safeMailItem != null && Marshal.IsComObject(safeMailItem))
                 {
                     Marshal.ReleaseComObject(safeMailItem);
                     safeMailItem = null;
@@ -2581,12 +2581,12 @@ namespace PellaLor.Exchange.Toolbar.Outlook
             }
             finally
             {
-                if (senderEntry != null)
+                if (senderEntry != null && Marshal.IsComObject(senderEntry))
                 {
                     Marshal.ReleaseComObject(senderEntry);
                     senderEntry = null;
                 }
-                if (safeMailItem != null)
+                if (safeMailItem != null && Marshal.IsComObject(safeMailItem))
                 {
                     Marshal.ReleaseComObject(safeMailItem);
                     safeMailItem = null;
@@ -2653,7 +2653,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                                         }
                                         finally
                                         {
-                                            if (item != null)
+                                            if (item != null && Marshal.IsComObject(item))
                                             {
                                                 Marshal.ReleaseComObject(item);
                                                 item = null;
@@ -2694,7 +2694,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                                 }
                                 finally
                                 {
-                                    if (item != null)
+                                    if (item != null && Marshal.IsComObject(item))
                                     {
                                         Marshal.ReleaseComObject(item);
                                         item = null;
@@ -2787,7 +2787,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                             }
                             finally
                             {
-                                if (item != null)
+                                if (item != null && Marshal.IsComObject(item))
                                 {
                                     Marshal.ReleaseComObject(item);
                                     item = null;
@@ -2988,7 +2988,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                                 }
                                 finally
                                 {
-                                    if (item != null)
+                                    if (item != null && Marshal.IsComObject(item))
                                     {
                                         Marshal.ReleaseComObject(item);
                                         item = null;
@@ -3173,14 +3173,14 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                                                 step = 20;
                                             }
                                             step = 21;
-                                            Marshal.ReleaseComObject(item);
+                                            if (Marshal.IsComObject(item)) Marshal.ReleaseComObject(item);
                                             step = 22;
                                             item = null;
                                         }
                                     }
                                     finally
                                     {
-                                        if (item != null)
+                                        if (item != null && Marshal.IsComObject(item))
                                         {
                                             Marshal.ReleaseComObject(item);
                                             item = null;

@@ -357,7 +357,7 @@ namespace PellaLor.Enterprise.Toolbar.Outlook.Mailbox.Redemption {
                 } finally {
                     // mapiutils stays null unless the array branch was reached, so this check
                     // keeps Marshal.ReleaseComObject from being called with null.
-                    if (mapiutils != null) {
+                    if (mapiutils != null && Marshal.IsComObject(mapiutils)) {
                         Marshal.ReleaseComObject(mapiutils);
                         mapiutils = null;
                     }                    

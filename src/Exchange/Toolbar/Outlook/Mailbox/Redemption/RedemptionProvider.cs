@@ -212,11 +212,11 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
                 TraceManager.TraceSource.TraceEvent(TraceEventType.Error, 0, "RedemptionProvider.GetPublicFolderSmtpAddressAndEntryIdList(recursive) failed ; {0} ;\n{1}", exception.Message, exception.StackTrace);
             } finally {
                 // RELEASE
-                if (addressEntry != null) {
+                if (addressEntry != null && Marshal.IsComObject(addressEntry)) {
                     Marshal.ReleaseComObject(addressEntry);
                     addressEntry = null;
                 }
-                if (addressBook != null) {
+                if (addressBook != null && Marshal.IsComObject(addressBook)) {
                     Marshal.ReleaseComObject(addressBook);
                     addressBook = null;
                 }
@@ -551,7 +551,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
             } finally {
                 // The parent is released on every path, including the shortcut return, so no
                 // folder reference outlives this call.
-                if (parent != null) {
+                if (parent != null && Marshal.IsComObject(parent)) {
                     Marshal.ReleaseComObject(parent);
                     parent = null;
                 }
@@ -616,7 +616,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
                     // entry ID differs from the source mail's; the source reference is released
                     // first and set to null so the finally block does not release it twice.
                     if (movedMail != null) {
-                        Marshal.ReleaseComObject(mail);
+                        if (Marshal.IsComObject(mail)) Marshal.ReleaseComObject(mail);
                         mail = null;
 
                         entryId = movedMail.EntryID;
@@ -656,12 +656,12 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
                     TraceManager.TraceSource.TraceEvent(TraceEventType.Error, 0, "RedemptionProvider.MoveMailsToActionFolder() failed ; {0} ;\n{1}", exception.Message, exception.StackTrace);
                 }
             } finally {
-                if (movedMail != null) {
+                if (movedMail != null && Marshal.IsComObject(movedMail)) {
                     Marshal.ReleaseComObject(movedMail);
                     movedMail = null;
                 }
 
-                if (mail != null) {
+                if (mail != null && Marshal.IsComObject(mail)) {
                     Marshal.ReleaseComObject(mail);
                     mail = null;
                 }
@@ -741,7 +741,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
                                             }
                                         }
                                     } finally {
-                                        if (parent != null) {
+                                        if (parent != null && Marshal.IsComObject(parent)) {
                                             Marshal.ReleaseComObject(parent);
                                             parent = null;
                                         }
@@ -763,7 +763,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
                             } catch (COMException exception) {
                                 TraceManager.TraceSource.TraceEvent(TraceEventType.Error, 0, "RedemptionProvider.ApplyUnblockAction() ;; GetMessageFromID failed ; {0} ; {1}", exception.Message, exception.StackTrace);
                             } finally {
-                                if (singleMail != null) {
+                                if (singleMail != null && Marshal.IsComObject(singleMail)) {
                                     Marshal.ReleaseComObject(singleMail);
                                     singleMail = null;
                                 }
@@ -852,7 +852,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
                             } catch (COMException exception) {
                                 TraceManager.TraceSource.TraceEvent(TraceEventType.Error, 0, "RedemptionProvider.ApplyBlockAction; GetMessageFromID failed ; {0} ; {1}", exception.Message, exception.StackTrace);
                             } finally {
-                                if (singleMail != null) {
+                                if (singleMail != null && Marshal.IsComObject(singleMail)) {
                                     Marshal.ReleaseComObject(singleMail);
                                     singleMail = null;
                                 }
@@ -993,7 +993,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
             } catch (Exception exception) {
                 TraceManager.TraceSource.TraceEvent(TraceEventType.Error, 0, "RedemptionProvider.IsSystemFolder() failed ; {0} ;\n{1}", exception.Message, exception.StackTrace);
             } finally {
-                if (safeRDOFolder != null) {
+                if (safeRDOFolder != null && Marshal.IsComObject(safeRDOFolder)) {
                     Marshal.ReleaseComObject(safeRDOFolder);
                     safeRDOFolder = null;
                 }
@@ -1018,7 +1018,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
             } catch (Exception exception) {
                 TraceManager.TraceSource.TraceEvent(TraceEventType.Error, 0, "RedemptionProvider.IsPublicFolderMailEnabled() failed ; {0} ;\n{1}", exception.Message, exception.StackTrace);
             } finally {
-                if (folderMapping != null) {
+                if (folderMapping != null && Marshal.IsComObject(folderMapping)) {
                     Marshal.ReleaseComObject(folderMapping);
                     folderMapping = null;
                 }
@@ -1084,22 +1084,22 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
             } catch (Exception exception) {
                 TraceManager.TraceSource.TraceEvent(TraceEventType.Error, 0, "RedemptionProvider.GetPublicFolderSmtpAddress() failed ; {0} ;\n{1}", exception.Message, exception.StackTrace);
             } finally {
-                if (addressEntry != null) {
+                if (addressEntry != null && Marshal.IsComObject(addressEntry)) {
                     Marshal.ReleaseComObject(addressEntry);
                     addressEntry = null;
                 }
 
-                if (addressBook != null) {
+                if (addressBook != null && Marshal.IsComObject(addressBook)) {
                     Marshal.ReleaseComObject(addressBook);
                     addressBook = null;
                 }
 
-                if (mapiUtils != null) {
+                if (mapiUtils != null && Marshal.IsComObject(mapiUtils)) {
                     Marshal.ReleaseComObject(mapiUtils);
                     mapiUtils = null;
                 }
 
-                if (folderMapping != null) {
+                if (folderMapping != null && Marshal.IsComObject(folderMapping)) {
                     Marshal.ReleaseComObject(folderMapping);
                     folderMapping = null;
                 }
