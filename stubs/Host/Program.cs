@@ -1,7 +1,7 @@
 // The start (stubs/Host, Host.exe), standing in for Outlook with Add-in Express loading the add-in (no Office host
 // here): writes the installer's registry key, reads the mail profile file, starts the stand-in for the product's
 // Exchange-side service, loads the add-in and shows the explorer window; closing it unloads the add-in.
-// Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only]
+// Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only] [--server-version VERSION]
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -9,7 +9,7 @@ using Stubs.Mail;
 
 namespace Stubs.Host {
     public static class Program {
-        private const string Usage = "Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only]";
+        private const string Usage = "Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only] [--server-version VERSION]";
 
         [STAThread]
         public static int Main(string[] args) {
@@ -17,12 +17,15 @@ namespace Stubs.Host {
             string hostVersion = "16.0.0.0";
             List<string> disabled = new List<string>();
             bool mailOnly = false;
+            string serverVersion = null;
             for (int index = 0; index < args.Length; index++) {
                 string arg = args[index];
                 if (arg == "--outlook" && index + 1 < args.Length && (args[index + 1].StartsWith("16") || args[index + 1].StartsWith("12"))) {
                     hostVersion = args[++index].Substring(0, 2) + ".0.0.0";
                 } else if (arg == "--disable" && index + 1 < args.Length) {
                     disabled.Add(args[++index]);
+                } else if (arg == "--server-version" && index + 1 < args.Length) {
+                    serverVersion = args[++index];
                 } else if (arg == "--mail-only") {
                     mailOnly = true;
                 } else if (!arg.StartsWith("--") && profileFile == null) {
@@ -42,6 +45,7 @@ namespace Stubs.Host {
             Store mailbox = profile.DefaultStore;
             using (ToolbarService service = new ToolbarService(profile, mailbox != null ? mailbox.ServerName : null, Console.Out) { MailOnly = mailOnly }) {
                 service.DisabledAddresses.UnionWith(disabled);
+                service.ServerVersion = serverVersion ?? service.ServerVersion;
                 service.Start();
 
                 Application.EnableVisualStyles();

@@ -24,7 +24,8 @@ using Stubs.Mail;
 namespace Stubs.Host {
     public sealed class ToolbarService : IDisposable {
         public const int Port = 5000;
-        public const string ServerVersion = "5.0.0.4";
+        /// <summary>The version the service reports (toolbarserverversion); Empty SPAM folder needs 5.0.0.4 or later.</summary>
+        public string ServerVersion { get; set; } = "5.0.0.4";
         private const string SystemSettings = "e000835d-eefb-41e2-afea-d77c7795c78d";
         private static readonly Guid SystemSettingsGuid = new Guid(SystemSettings);
         private static readonly int[] SupportedLanguages = { 1030, 1031, 1036, 1043, 2057, 3082 };

@@ -397,7 +397,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
             if(useHeuristicsInSearch) {
                 // Match a cached store of the same type whose store id is a prefix of the requested one.
                 foreach (MailboxStore store in lookup.Values) {
-                    if(store.Type == storeIdAndType.Second && store.StoreID != null && store.StoreID.Length < storeIdAndType.First.Length && store.StoreID.StartsWith(storeIdAndType.First)) {
+                    if(store.Type == storeIdAndType.Second && store.StoreID != null && store.StoreID.Length < storeIdAndType.First.Length && storeIdAndType.First.StartsWith(store.StoreID)) {
                         return store;
                     }
                 }
