@@ -2,7 +2,7 @@
 // here): writes the installer's registry key, reads the mail profile file, starts the stand-in for the product's
 // Exchange-side service, loads the add-in and shows the explorer window; closing it unloads the add-in.
 // Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only] [--setting LINE]... [--logo BMP-FILE]
-//        [--listen ADDRESS]... [--sync-seconds N] [--browser PROGRAM]
+//        [--listen ADDRESS]... [--sync-seconds N] [--browser PROGRAM] [--server-version VERSION]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +12,7 @@ using Stubs.Mail;
 namespace Stubs.Host {
     public static class Program {
         private const string Usage = "Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only] [--setting LINE]... [--logo BMP-FILE]"
-            + " [--listen ADDRESS]... [--sync-seconds N] [--browser PROGRAM]";
+            + " [--listen ADDRESS]... [--sync-seconds N] [--browser PROGRAM] [--server-version VERSION]";
 
         [STAThread]
         public static int Main(string[] args) {
@@ -25,12 +25,15 @@ namespace Stubs.Host {
             int? syncSeconds = null;
             string browser = null;
             int number;
+            string serverVersion = null;
             for (int index = 0; index < args.Length; index++) {
                 string arg = args[index];
                 if (arg == "--outlook" && index + 1 < args.Length && (args[index + 1].StartsWith("16") || args[index + 1].StartsWith("12"))) {
                     hostVersion = args[++index].Substring(0, 2) + ".0.0.0";
                 } else if (arg == "--disable" && index + 1 < args.Length) {
                     disabled.Add(args[++index]);
+                } else if (arg == "--server-version" && index + 1 < args.Length) {
+                    serverVersion = args[++index];
                 } else if (arg == "--mail-only") {
                     mailOnly = true;
                 } else if (arg == "--setting" && index + 1 < args.Length) {
@@ -71,6 +74,7 @@ namespace Stubs.Host {
                 foreach (string address in listen) {
                     service.ListenAddresses.Add(address);
                 }
+                service.ServerVersion = serverVersion ?? service.ServerVersion;
                 service.Start();
 
                 Application.EnableVisualStyles();

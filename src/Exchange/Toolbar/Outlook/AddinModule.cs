@@ -2517,13 +2517,13 @@ namespace PellaLor.Exchange.Toolbar.Outlook
             }
             finally
             {
-                if (senderEntry != null)
+                if (senderEntry != null && Marshal.IsComObject(senderEntry))
                 {
                     Marshal.ReleaseComObject(senderEntry);
                     senderEntry = null;
                 }
                 // Both Redemption objects are released on every path, including an early return.
-                if (safeMailItem != null)
+                if (safeMailItem != null && Marshal.IsComObject(safeMailItem))
                 {
                     Marshal.ReleaseComObject(safeMailItem);
                     safeMailItem = null;
@@ -2597,12 +2597,12 @@ namespace PellaLor.Exchange.Toolbar.Outlook
             }
             finally
             {
-                if (senderEntry != null)
+                if (senderEntry != null && Marshal.IsComObject(senderEntry))
                 {
                     Marshal.ReleaseComObject(senderEntry);
                     senderEntry = null;
                 }
-                if (safeMailItem != null)
+                if (safeMailItem != null && Marshal.IsComObject(safeMailItem))
                 {
                     Marshal.ReleaseComObject(safeMailItem);
                     safeMailItem = null;
@@ -2669,7 +2669,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                                         }
                                         finally
                                         {
-                                            if (item != null)
+                                            if (item != null && Marshal.IsComObject(item))
                                             {
                                                 Marshal.ReleaseComObject(item);
                                                 item = null;
@@ -2710,7 +2710,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                                 }
                                 finally
                                 {
-                                    if (item != null)
+                                    if (item != null && Marshal.IsComObject(item))
                                     {
                                         Marshal.ReleaseComObject(item);
                                         item = null;
@@ -2803,7 +2803,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                             }
                             finally
                             {
-                                if (item != null)
+                                if (item != null && Marshal.IsComObject(item))
                                 {
                                     Marshal.ReleaseComObject(item);
                                     item = null;
@@ -3004,7 +3004,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                                 }
                                 finally
                                 {
-                                    if (item != null)
+                                    if (item != null && Marshal.IsComObject(item))
                                     {
                                         Marshal.ReleaseComObject(item);
                                         item = null;
@@ -3189,14 +3189,14 @@ namespace PellaLor.Exchange.Toolbar.Outlook
                                                 step = 20;
                                             }
                                             step = 21;
-                                            Marshal.ReleaseComObject(item);
+                                            if (Marshal.IsComObject(item)) Marshal.ReleaseComObject(item);
                                             step = 22;
                                             item = null;
                                         }
                                     }
                                     finally
                                     {
-                                        if (item != null)
+                                        if (item != null && Marshal.IsComObject(item))
                                         {
                                             Marshal.ReleaseComObject(item);
                                             item = null;
