@@ -2,6 +2,7 @@
 // here): writes the installer's registry key, reads the mail profile file, starts the stand-in for the product's
 // Exchange-side service, loads the add-in and shows the explorer window; closing it unloads the add-in.
 // Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only]
+//        [--updates FOLDER [--update-port N] [--corrupt-updates]] [--update-check SECONDS] [--lock-updates 1|2|3]
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -9,7 +10,8 @@ using Stubs.Mail;
 
 namespace Stubs.Host {
     public static class Program {
-        private const string Usage = "Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only]";
+        private const string Usage = "Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only]"
+            + " [--updates FOLDER [--update-port N] [--corrupt-updates]] [--update-check SECONDS] [--lock-updates 1|2|3]";
 
         [STAThread]
         public static int Main(string[] args) {
@@ -17,6 +19,11 @@ namespace Stubs.Host {
             string hostVersion = "16.0.0.0";
             List<string> disabled = new List<string>();
             bool mailOnly = false;
+            string updates = null;
+            int updatePort = UpdateService.DefaultPort;
+            bool corruptUpdates = false;
+            int? updateCheck = null;
+            int? lockUpdates = null;
             for (int index = 0; index < args.Length; index++) {
                 string arg = args[index];
                 if (arg == "--outlook" && index + 1 < args.Length && (args[index + 1].StartsWith("16") || args[index + 1].StartsWith("12"))) {
@@ -25,6 +32,16 @@ namespace Stubs.Host {
                     disabled.Add(args[++index]);
                 } else if (arg == "--mail-only") {
                     mailOnly = true;
+                } else if (arg == "--updates" && index + 1 < args.Length) {
+                    updates = args[++index];
+                } else if (arg == "--update-port" && index + 1 < args.Length) {
+                    updatePort = int.Parse(args[++index]);
+                } else if (arg == "--corrupt-updates") {
+                    corruptUpdates = true;
+                } else if (arg == "--update-check" && index + 1 < args.Length) {
+                    updateCheck = int.Parse(args[++index]);
+                } else if (arg == "--lock-updates" && index + 1 < args.Length) {
+                    lockUpdates = int.Parse(args[++index]);
                 } else if (!arg.StartsWith("--") && profileFile == null) {
                     profileFile = arg;
                 } else {
@@ -38,11 +55,16 @@ namespace Stubs.Host {
             }
 
             AddinHost.EnsureRegistryKey();
+            UpdateService.SetCheckInterval(updateCheck);
             Profile profile = ProfileLoader.Load(profileFile);
             Store mailbox = profile.DefaultStore;
-            using (ToolbarService service = new ToolbarService(profile, mailbox != null ? mailbox.ServerName : null, Console.Out) { MailOnly = mailOnly }) {
+            using (UpdateService updateService = updates != null ? new UpdateService(updates, Console.Out) { Corrupt = corruptUpdates } : null)
+            using (ToolbarService service = new ToolbarService(profile, mailbox != null ? mailbox.ServerName : null, Console.Out) { MailOnly = mailOnly, UpdateTypeLock = lockUpdates }) {
                 service.DisabledAddresses.UnionWith(disabled);
                 service.Start();
+                if (updateService != null) {
+                    updateService.Start(updatePort);
+                }
 
                 Application.EnableVisualStyles();
                 AddinHost host = new AddinHost(profile, hostVersion);

@@ -52,6 +52,9 @@ namespace Stubs.Host {
         /// <summary>Answer only by mail: the web proxy gets "NO RETURN VALUE" and the answer comes as a reply mail.</summary>
         public bool MailOnly { get; set; }
 
+        /// <summary>The server's lock on the update mode: the update type (1 AskFirst, 2 Automatically, 3 Never) it forces, or null.</summary>
+        public int? UpdateTypeLock { get; set; }
+
         /// <summary>Raised after each request is handled (on the listener's or the transport's thread).</summary>
         public event EventHandler<ServiceRequest> RequestHandled;
 
@@ -253,6 +256,10 @@ namespace Stubs.Host {
             line("toolbarcommunityprocessed", blocked + unblocked);
             line("toolbarcommunityblocked", blocked);
             line("toolbarcommunitytimestamp", DateTime.UtcNow.ToFileTimeUtc());
+            if (UpdateTypeLock.HasValue) {
+                line("toolbarclientinitupdateallowed", 0);
+                line("toolbarclientupdatetype", UpdateTypeLock.Value);
+            }
             data.Append(state.Sender.GetConfigurationAsString());
             data.Append(state.Language.GetConfigurationAsString());
             return data.ToString();

@@ -207,8 +207,9 @@ namespace PellaLor.Exchange.Toolbar.Outlook
 			{
 				for( ; ; )
 				{
-					// The update loop also waits a full interval before its first check.
-					if( _evtEndUpdateWorkerThread.WaitOne( UPDATECHECK_INTERVAL_MILLISECONDS, false ) )
+					// The update loop also waits a full interval before its first check. A registry value
+					// UpdateCheckInterval (milliseconds) shortens it for a try of the check.
+					if( _evtEndUpdateWorkerThread.WaitOne( Convert.ToInt32( AddinConfiguration.GetConfigurationValue( "UpdateCheckInterval", UPDATECHECK_INTERVAL_MILLISECONDS.ToString() ) ), false ) )
 						break;
 
 					if (PerformUpdateCheck(true))
