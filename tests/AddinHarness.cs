@@ -103,7 +103,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         }
 
         /// <summary>The service on a free loopback address 127.0.0.x, which the profile's mailbox names as its server.</summary>
-        private static ToolbarService StartService(Profile profile)
+        internal static ToolbarService StartService(Profile profile)
         {
             var random = new Random();
             for (int attempt = 0; ; attempt++)
@@ -123,7 +123,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             }
         }
 
-        private static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             Stopwatch waited = Stopwatch.StartNew();
             while (!condition())
@@ -136,7 +136,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             }
         }
 
-        private static void Pump()
+        internal static void Pump()
         {
             Application.DoEvents();
             Thread.Sleep(10);

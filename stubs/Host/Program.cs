@@ -55,7 +55,7 @@ namespace Stubs.Host {
             }
 
             AddinHost.EnsureRegistryKey();
-            UpdateService.SetCheckInterval(updateCheck);
+            UpdateService.SetCheckInterval(updateCheck * 1000);
             Profile profile = ProfileLoader.Load(profileFile);
             Store mailbox = profile.DefaultStore;
             using (UpdateService updateService = updates != null ? new UpdateService(updates, Console.Out) { Corrupt = corruptUpdates } : null)

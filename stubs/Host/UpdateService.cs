@@ -76,11 +76,11 @@ namespace Stubs.Host {
             }
         }
 
-        /// <summary>Writes the add-in's UpdateCheckInterval registry value (seconds given), or removes it (null).</summary>
-        public static void SetCheckInterval(int? seconds) {
+        /// <summary>Writes the add-in's UpdateCheckInterval registry value (milliseconds), or removes it (null).</summary>
+        public static void SetCheckInterval(int? milliseconds) {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(AddinHost.RegistryPath)) {
-                if (seconds.HasValue) {
-                    key.SetValue(CheckIntervalValue, Convert.ToString(seconds.Value * 1000, CultureInfo.InvariantCulture));
+                if (milliseconds.HasValue) {
+                    key.SetValue(CheckIntervalValue, Convert.ToString(milliseconds.Value, CultureInfo.InvariantCulture));
                 } else {
                     key.DeleteValue(CheckIntervalValue, false);
                 }
