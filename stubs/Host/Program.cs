@@ -3,6 +3,7 @@
 // Exchange-side service, loads the add-in and shows the explorer window; closing it unloads the add-in.
 // Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only] [--setting LINE]... [--logo BMP-FILE]
 //        [--listen ADDRESS]... [--sync-seconds N] [--browser PROGRAM] [--server-version VERSION]
+//        [--updates FOLDER [--update-port N] [--corrupt-updates]] [--update-check SECONDS] [--lock-updates 1|2|3]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +13,8 @@ using Stubs.Mail;
 namespace Stubs.Host {
     public static class Program {
         private const string Usage = "Usage: Host.exe PROFILE-FILE [--outlook 16|12] [--disable ADDRESS]... [--mail-only] [--setting LINE]... [--logo BMP-FILE]"
-            + " [--listen ADDRESS]... [--sync-seconds N] [--browser PROGRAM] [--server-version VERSION]";
+            + " [--listen ADDRESS]... [--sync-seconds N] [--browser PROGRAM] [--server-version VERSION]"
+            + " [--updates FOLDER [--update-port N] [--corrupt-updates]] [--update-check SECONDS] [--lock-updates 1|2|3]";
 
         [STAThread]
         public static int Main(string[] args) {
@@ -26,6 +28,11 @@ namespace Stubs.Host {
             string browser = null;
             int number;
             string serverVersion = null;
+            string updates = null;
+            int updatePort = UpdateService.DefaultPort;
+            bool corruptUpdates = false;
+            int? updateCheck = null;
+            int? lockUpdates = null;
             for (int index = 0; index < args.Length; index++) {
                 string arg = args[index];
                 if (arg == "--outlook" && index + 1 < args.Length && (args[index + 1].StartsWith("16") || args[index + 1].StartsWith("12"))) {
@@ -47,6 +54,16 @@ namespace Stubs.Host {
                     index++;
                 } else if (arg == "--browser" && index + 1 < args.Length) {
                     browser = Path.GetFullPath(args[++index]);
+                } else if (arg == "--updates" && index + 1 < args.Length) {
+                    updates = args[++index];
+                } else if (arg == "--update-port" && index + 1 < args.Length) {
+                    updatePort = int.Parse(args[++index]);
+                } else if (arg == "--corrupt-updates") {
+                    corruptUpdates = true;
+                } else if (arg == "--update-check" && index + 1 < args.Length) {
+                    updateCheck = int.Parse(args[++index]);
+                } else if (arg == "--lock-updates" && index + 1 < args.Length) {
+                    lockUpdates = int.Parse(args[++index]);
                 } else if (!arg.StartsWith("--") && profileFile == null) {
                     profileFile = arg;
                 } else {
@@ -64,9 +81,11 @@ namespace Stubs.Host {
             if (browser != null) {
                 HostSettings.SetDefaultBrowser(browser);
             }
+            UpdateService.SetCheckInterval(updateCheck * 1000);
             Profile profile = ProfileLoader.Load(profileFile);
             Store mailbox = profile.DefaultStore;
-            using (ToolbarService service = new ToolbarService(profile, mailbox != null ? mailbox.ServerName : null, Console.Out) { MailOnly = mailOnly }) {
+            using (UpdateService updateService = updates != null ? new UpdateService(updates, Console.Out) { Corrupt = corruptUpdates } : null)
+            using (ToolbarService service = new ToolbarService(profile, mailbox != null ? mailbox.ServerName : null, Console.Out) { MailOnly = mailOnly, UpdateTypeLock = lockUpdates }) {
                 service.DisabledAddresses.UnionWith(disabled);
                 foreach (string line in settings) {
                     service.Settings.Add(line);
@@ -76,6 +95,9 @@ namespace Stubs.Host {
                 }
                 service.ServerVersion = serverVersion ?? service.ServerVersion;
                 service.Start();
+                if (updateService != null) {
+                    updateService.Start(updatePort);
+                }
 
                 Application.EnableVisualStyles();
                 // As Windows Forms does where no handler is set: an exception that a control's handler lets escape is shown
