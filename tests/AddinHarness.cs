@@ -154,7 +154,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         }
 
         /// <summary>The add-in's ToolbarEnabled value under the MailboxStoreNN\SmtpAddressNN key of the address.</summary>
-        private static string ToolbarEnabled(string address)
+        internal static string ToolbarEnabled(string address)
         {
             using (RegistryKey top = Registry.CurrentUser.OpenSubKey(AddinHost.RegistryPath))
             {

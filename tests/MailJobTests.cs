@@ -384,7 +384,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             _watcher.Start();
             Application.Idle += Application_Idle;
             _host.Start();
-            WaitFor(() => ToolbarEnabled() == "1" && Enabled(hostVersion.StartsWith("16") ? "ribbon" : "bar", "Block"));
+            WaitFor(() => AddinStart.ToolbarEnabled(Alice) == "1" && Enabled(hostVersion.StartsWith("16") ? "ribbon" : "bar", "Block"));
             _filterSettingsSeen = Requests(ToolbarCommandTypeEnum.FilterSettings).Length;
         }
 
@@ -637,31 +637,6 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
                     service.Dispose();
                 }
             }
-        }
-
-        /// <summary>The add-in's ToolbarEnabled value for the primary mailbox's address.</summary>
-        private static string ToolbarEnabled()
-        {
-            using (RegistryKey top = Registry.CurrentUser.OpenSubKey(AddinHost.RegistryPath))
-            {
-                foreach (string storeName in top.GetSubKeyNames())
-                {
-                    using (RegistryKey store = top.OpenSubKey(storeName))
-                    {
-                        foreach (string name in store.GetSubKeyNames())
-                        {
-                            using (RegistryKey key = store.OpenSubKey(name))
-                            {
-                                if (string.Equals(key.GetValue("SmtpAddress") as string, Alice, StringComparison.OrdinalIgnoreCase))
-                                {
-                                    return key.GetValue("ToolbarEnabled") as string;
-                                }
-                            }
-                        }
-                    }
-                }
-            }
-            return null;
         }
     }
 }
