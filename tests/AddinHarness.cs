@@ -78,7 +78,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             {
                 host.Start();
                 bool enabled = expectedToolbarEnabled == "1";
-                Func<bool> reached = () => ToolbarEnabled(address) == expectedToolbarEnabled && Button(host, "Block").Enabled == enabled;
+                Func<bool> reached = () => AddressValue(address, "ToolbarEnabled") == expectedToolbarEnabled && Button(host, "Block").Enabled == enabled;
                 WaitFor(reached);
                 // A late message of the add-in could still change the buttons: the state must hold a moment.
                 Stopwatch settle = Stopwatch.StartNew();
@@ -86,7 +86,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
                 {
                     Pump();
                 }
-                report.ToolbarEnabled = ToolbarEnabled(address);
+                report.ToolbarEnabled = AddressValue(address, "ToolbarEnabled");
                 foreach (string caption in new[] { "Block", "Unblock", "More", "Empty SPAM folder" })
                 {
                     report.ButtonEnabled[caption] = Button(host, caption).Enabled;
@@ -102,14 +102,17 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             }
         }
 
-        /// <summary>The service on a free loopback address 127.0.0.x, which the profile's mailbox names as its server.</summary>
+        /// <summary>The service on a free loopback address 127.0.0.x, which the profile's mailboxes name as their server.</summary>
         internal static ToolbarService StartService(Profile profile)
         {
             var random = new Random();
             for (int attempt = 0; ; attempt++)
             {
                 string server = "127.0.0." + random.Next(2, 255);
-                profile.DefaultStore.ServerName = server;
+                foreach (Store store in profile.Stores.Where(store => store.IsExchange))
+                {
+                    store.ServerName = server;
+                }
                 var service = new ToolbarService(profile, server, TextWriter.Null);
                 try
                 {
@@ -153,8 +156,8 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             return controls.First(control => control.Caption == caption);
         }
 
-        /// <summary>The add-in's ToolbarEnabled value under the MailboxStoreNN\SmtpAddressNN key of the address.</summary>
-        internal static string ToolbarEnabled(string address)
+        /// <summary>A value of the add-in's under the MailboxStoreNN\SmtpAddressNN key of the address.</summary>
+        internal static string AddressValue(string address, string name)
         {
             using (RegistryKey top = Registry.CurrentUser.OpenSubKey(AddinHost.RegistryPath))
             {
@@ -162,13 +165,13 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
                 {
                     using (RegistryKey storeKey = top.OpenSubKey(store))
                     {
-                        foreach (string name in storeKey.GetSubKeyNames())
+                        foreach (string addressKey in storeKey.GetSubKeyNames())
                         {
-                            using (RegistryKey key = storeKey.OpenSubKey(name))
+                            using (RegistryKey key = storeKey.OpenSubKey(addressKey))
                             {
                                 if (string.Equals(key.GetValue("SmtpAddress") as string, address, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    return key.GetValue("ToolbarEnabled") as string;
+                                    return key.GetValue(name) as string;
                                 }
                             }
                         }

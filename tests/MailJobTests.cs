@@ -370,7 +370,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
                     message.InternetMessageId = "<" + message.SenderAddress + ">";
                 }
             }
-            _service = StartService(_profile);
+            _service = AddinStart.StartService(_profile);
             _service.ServerVersion = serverVersion;
             if (disabled != null)
             {
@@ -384,7 +384,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             _watcher.Start();
             Application.Idle += Application_Idle;
             _host.Start();
-            WaitFor(() => AddinStart.ToolbarEnabled(Alice) == "1" && Enabled(hostVersion.StartsWith("16") ? "ribbon" : "bar", "Block"));
+            WaitFor(() => AddinStart.AddressValue(Alice, "ToolbarEnabled") == "1" && Enabled(hostVersion.StartsWith("16") ? "ribbon" : "bar", "Block"));
             _filterSettingsSeen = Requests(ToolbarCommandTypeEnum.FilterSettings).Length;
         }
 
@@ -613,30 +613,6 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         private static IEnumerable<StoredMessage> Messages(Folder folder)
         {
             return folder.Messages.Concat(folder.Folders.SelectMany(Messages));
-        }
-
-        /// <summary>The service on a free loopback address 127.0.0.x, which the profile's mailboxes name as their server.</summary>
-        private static ToolbarService StartService(Profile profile)
-        {
-            var random = new Random();
-            for (int attempt = 0; ; attempt++)
-            {
-                string server = "127.0.0." + random.Next(2, 255);
-                foreach (Store store in profile.Stores.Where(store => store.IsExchange))
-                {
-                    store.ServerName = server;
-                }
-                var service = new ToolbarService(profile, server, TextWriter.Null);
-                try
-                {
-                    service.Start();
-                    return service;
-                }
-                catch (Exception) when (attempt < 20)
-                {
-                    service.Dispose();
-                }
-            }
         }
     }
 }

@@ -467,26 +467,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         /// <summary>A value under the MailboxStoreNN\SmtpAddressNN key of the address.</summary>
         public string Value(string name)
         {
-            using (RegistryKey top = Registry.CurrentUser.OpenSubKey(AddinHost.RegistryPath))
-            {
-                foreach (string store in top.GetSubKeyNames())
-                {
-                    using (RegistryKey storeKey = top.OpenSubKey(store))
-                    {
-                        foreach (string address in storeKey.GetSubKeyNames())
-                        {
-                            using (RegistryKey key = storeKey.OpenSubKey(address))
-                            {
-                                if (string.Equals(key.GetValue("SmtpAddress") as string, ADDRESS, StringComparison.OrdinalIgnoreCase))
-                                {
-                                    return key.GetValue(name) as string;
-                                }
-                            }
-                        }
-                    }
-                }
-            }
-            return null;
+            return AddinStart.AddressValue(ADDRESS, name);
         }
 
         /// <summary>A control of the main (explorer) ribbon by its caption.</summary>
