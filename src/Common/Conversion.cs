@@ -64,7 +64,7 @@ namespace PellaLor.Common
         public static string ConvertLongToVersionNumber(long versionNumber)
         {
             List<long> tmp_list = new List<long>(4);
-            for (; versionNumber != 0; versionNumber >>= 16)
+            for (; versionNumber != 0; versionNumber = unchecked((long)((ulong)versionNumber >> 16)))
             {
                 tmp_list.Add(versionNumber & 0xffff);
             }
