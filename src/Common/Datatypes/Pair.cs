@@ -164,9 +164,9 @@ namespace PellaLor.Common.Datatypes
         /// </returns>
         public override int GetHashCode()
         {
-            // Multiplying by the prime 397 makes (a,b) and (b,a) hash differently. First or Second
-            // being null throws NullReferenceException.
-            return this._hashCodeFunc == null ? (this._first.GetHashCode()*397) ^ this._second.GetHashCode() : this._hashCodeFunc(this);
+            // Multiplying by the prime 397 makes (a,b) and (b,a) hash differently. A null First or
+            // Second hashes as 0.
+            return this._hashCodeFunc == null ? (EqualityComparer<F>.Default.GetHashCode(this._first)*397) ^ EqualityComparer<S>.Default.GetHashCode(this._second) : this._hashCodeFunc(this);
         }
 
         /// <summary>
