@@ -96,9 +96,9 @@ namespace PellaLor.Common.Diagnostics
                                      NameValueCollection additionalInfo, string callingAssembly,
                                      bool includeExtendedCallstack)
         {
-            // At Fatal threshold every item passes; otherwise a disabled log or a level below the
+            // Fatal items always pass; otherwise a disabled log or a level below the
             // threshold is dropped, with level 0 always passing.
-            if (this._logLevel != ExceptionLevelEnum.Fatal)
+            if (logLevel != ExceptionLevelEnum.Fatal)
             {
                 if ((((this._logTypes & DiagnosticsLogTypeEnum.adDisabled) == DiagnosticsLogTypeEnum.adDisabled)) ||
                     ((logLevel < this._logLevel) && (logLevel != 0)))
