@@ -219,6 +219,11 @@ mExcludeFileNames = value;
             return n.ToArray();
         }
 
+        private string[] GetAllAssembliesInDomain(string[] searchPaths)
+        {
+            return GetAllAssembliesInternal(searchPaths);
+        }
+
         public static string[] GetAllAssemblies(string[] searchPaths)
         {
             AppDomain searchDomain = null;
@@ -233,11 +238,11 @@ mExcludeFileNames = value;
                                                       AppDomain.CurrentDomain.ShadowCopyFiles);
 
                 Type type = typeof (AssemblyInspector);
-                // The instance made in the new domain is not used. GetAllAssembliesInternal runs
-                // in the current domain, so the assemblies it loads stay loaded after the unload.
-                searchDomain.CreateInstanceAndUnwrap(type.Assembly.FullName, type.FullName);
+                // The listing runs through the instance made in the new domain, so the assemblies
+                // it loads are released with the unload.
+                var inspector = (AssemblyInspector)searchDomain.CreateInstanceAndUnwrap(type.Assembly.FullName, type.FullName);
 
-                return GetAllAssembliesInternal(searchPaths);
+                return inspector.GetAllAssembliesInDomain(searchPaths);
             }
             catch
             {
@@ -561,9 +566,9 @@ mExcludeFileNames = value;
                                 // 2. if assemblyType is an abstract class and abstract types should be ignored - continue
                                 if (_includeAbstractClasses || !assemblyType.IsAbstract)
                                 {
-                                    // 3. if assemblyType is assignable from searchType 
+                                    // 3. if searchType is assignable from assemblyType 
                                     //    or if assemblyType is subclass of searchType
-                                    if (assemblyType.IsAssignableFrom(searchType) || assemblyType.IsSubclassOf(searchType))
+                                    if (searchType.IsAssignableFrom(assemblyType) || assemblyType.IsSubclassOf(searchType))
                                     {
                                         // Add matching type to results
                                         matches.Add(assemblyType.FullName);
