@@ -102,10 +102,9 @@ namespace PellaLor.Common.IO {
                 // from this call.
                 var handle = Win32Kernel.CreateFile(path, accessUnmanaged, shareUnmanaged, IntPtr.Zero, shareModeUnmanaged, 0, IntPtr.Zero);
                 if (handle.IsInvalid) {
-                    // GetLastWin32Error returns a Win32 code, not an HRESULT; values below zero
-                    // are not failures for ThrowExceptionForHR, so this may not throw, and then
-                    // the invalid handle reaches the FileStream constructor.
-                    Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+                    // The last Win32 error is converted to a failure HRESULT, so ThrowExceptionForHR
+                    // throws and the invalid handle never reaches the FileStream constructor.
+                    Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
                 }
 
                 // The FileStream takes ownership of the handle and closes it when disposed.
