@@ -104,8 +104,7 @@ namespace PellaLor.Common.IO.Serialization.JSON
 		/// <summary>
 		/// Reads property by property until EndObject or end of input. Built-in attributes are
 		/// tried before customAttributes, so a built-in handler wins on a duplicate name. A
-		/// property no handler claims is left unread, and its value token is seen by the next loop
-		/// pass.
+		/// property no handler claims is skipped together with its value, nested content included.
 		/// </summary>
 		public static void Deserialize(this JsonReader reader, JsonAttributeDeserializer[] customAttributes, params JsonAttributeDeserializer[] attributes)
         {
@@ -125,6 +124,9 @@ namespace PellaLor.Common.IO.Serialization.JSON
                         for (int customAttributeIndex = 0; customAttributeIndex != customAttributesLength && !handled; customAttributeIndex++)
                             handled = customAttributes[customAttributeIndex]();
                     }
+
+                    if (!handled)
+                        reader.Skip();
                 }
                 else if (reader.TokenType == JsonToken.EndObject || reader.TokenType == JsonToken.None)
                     break;
