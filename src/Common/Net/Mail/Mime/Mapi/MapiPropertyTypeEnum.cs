@@ -86,10 +86,10 @@ namespace PellaLor.Common.Net.Mail.Mime.Mapi
         {
             // Orders by ID, then by the long flag; the data type is not compared, so this can
             // return 0 where Equals is false.
-            int result = propertyID.CompareTo(_propertyID);
+            int result = _propertyID.CompareTo(propertyID);
             if (result == 0)
             {
-                result = isLongPropertyID.CompareTo(_isLongPropertyID);
+                result = _isLongPropertyID.CompareTo(isLongPropertyID);
             }
             return result;
         }
