@@ -40,8 +40,11 @@ namespace PellaLor.Common.Plugin.v1.Client.Toolbar.Outlook.Controls
             if (disposing)
             {
                 // Unsubscribing keeps the long-lived singleton from holding disposed controls; it
-                // assumes the singleton is still resolvable at dispose time.
-                ToolbarEnvironment.OnLanguageIDChanged -= OnLanguageIDChanged;
+                // is skipped when the singleton does not resolve at dispose time.
+                if (ToolbarEnvironment != null)
+                {
+                    ToolbarEnvironment.OnLanguageIDChanged -= OnLanguageIDChanged;
+                }
             }
             base.Dispose(disposing);
         }
