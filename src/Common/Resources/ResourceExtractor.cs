@@ -26,8 +26,8 @@ namespace PellaLor.Common.Resources
             }
             finally
             {
-                // The stream is closed even when a bitmap was created.
-                if (assemblyResourceStream != null)
+                // The stream is closed only when no bitmap was created; a bitmap needs its stream for its lifetime.
+                if (assemblyResourceStream != null && bitmap == null)
                 {
                     assemblyResourceStream.Close();
                     assemblyResourceStream.Dispose();
