@@ -114,7 +114,18 @@ namespace PellaLor.Common
 
 						if (assembly != null)
 						{
-							foreach (var type in assembly.GetTypes())
+							Type[] types;
+							try
+							{
+								types = assembly.GetTypes();
+							}
+							catch (ReflectionTypeLoadException ex)
+							{
+								// Types that did load are still registered; those that failed are dropped.
+								types = Array.FindAll(ex.Types, t => t != null);
+							}
+
+							foreach (var type in types)
 							{
 								foreach (var typeName in assemblyInfo.TypeNames)
 								{
