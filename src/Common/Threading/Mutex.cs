@@ -40,7 +40,16 @@ namespace PellaLor.Common.Threading
 			{
 				// A wait that returns after another holder abandoned the mutex raises
 				// AbandonedMutexException here.
-				if(!_mutex.WaitOne(waittime,true))
+				bool acquired;
+				try
+				{
+					acquired=_mutex.WaitOne(waittime,true);
+				}
+				catch(System.Threading.AbandonedMutexException)
+				{
+					acquired=true;
+				}
+				if(!acquired)
 				{
 					throw new Exception("Could not acquire mutex :: "+_name);
 				}
