@@ -23,6 +23,7 @@ namespace PellaLor.Common.Threading
 			SyncObject = new object();
 			_thrWorker = new Thread(WaitForWork);
 			_thrWorker.Name = "TaskTimer";
+			_thrWorker.IsBackground = true;
 			_thrWorker.Start();
 		}
 
@@ -105,6 +106,8 @@ namespace PellaLor.Common.Threading
 								currentItem = null;
 								// Any add or remove pulses the monitor, so an earlier task that
 								// arrives cuts the wait short.
+								if (waitTime.TotalMilliseconds > int.MaxValue)
+									waitTime = TimeSpan.FromMilliseconds(int.MaxValue);
 								Monitor.Wait(SyncObject, waitTime);
 								CheckCalendarChange(waitTime);
 							}
