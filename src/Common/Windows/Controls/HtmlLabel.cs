@@ -599,10 +599,14 @@ namespace PellaLor.Common.Windows.Controls
 									break;
 
 								case ElementType.Image:
-									this.RenderImage((StackItem)stack.Peek(), g, ref offsetX, ref offsetY);
+									// Only an image with a source pushed its own context.
+									if (((StackItem)stack.Peek()).Source.Length > 0)
+									{
+										this.RenderImage((StackItem)stack.Peek(), g, ref offsetX, ref offsetY);
 
-									// Images do not have an ending element.
-									stack.Pop();
+										// Images do not have an ending element.
+										stack.Pop();
+									}
 									break;
 
 								case ElementType.Break:
@@ -647,6 +651,7 @@ namespace PellaLor.Common.Windows.Controls
 							{
 								case ElementType.Anchor:
                                     currentLinkRegion.InnerHtml = currentHtml.ToString();
+                                    currentHtml.Length = 0;
 									// The width is the pen's x at the end minus its x at the
 									// start, both taken from the current pen position.
 									currentLinkRegion.Bounds = new RectangleF(currentLinkRegion.Bounds.X, currentLinkRegion.Bounds.Y, offsetX - currentLinkRegion.Bounds.X, currentLinkRegion.Bounds.Height);
@@ -749,8 +754,11 @@ namespace PellaLor.Common.Windows.Controls
 
 			// An empty element has no EndElement node, so it is closed here at once.
 			if (stackItem.IsLink)
-				if (empty)
+				if (empty && elementType != ElementType.Anchor && elementType != ElementType.Brush)
 					xmlWriter.WriteEndElement();
+
+			if (empty && elementType != ElementType.Image && stack.Peek() == stackItem)
+				stack.Pop();
 
 			return elementType;
 		}
@@ -808,7 +816,16 @@ namespace PellaLor.Common.Windows.Controls
 					{
 						case "type":
 							if (xmlReader.ReadAttributeValue())
-								stackItem.BrushType = (BrushType)Enum.Parse(typeof(BrushType), xmlReader.Value, true);
+							{
+								try
+								{
+									stackItem.BrushType = (BrushType)Enum.Parse(typeof(BrushType), xmlReader.Value, true);
+								}
+								catch (ArgumentException)
+								{
+									stackItem.BrushType = BrushType.Default;
+								}
+							}
 							break;
 
 						case "shadowcolor":
@@ -835,8 +852,7 @@ namespace PellaLor.Common.Windows.Controls
 								}
 								catch (FormatException)
 								{
-									// An unparsable angle falls back to 0. The offset below has no
-									// such fallback.
+									// An unparsable angle falls back to 0, as does the offset below.
 									stackItem.GradientAngle = 0;
 								}
 							}
@@ -844,7 +860,16 @@ namespace PellaLor.Common.Windows.Controls
 
 						case "offset":
 							if (xmlReader.ReadAttributeValue())
-								stackItem.Offset = float.Parse(xmlReader.Value, CultureInfo.InvariantCulture);
+							{
+								try
+								{
+									stackItem.Offset = float.Parse(xmlReader.Value, CultureInfo.InvariantCulture);
+								}
+								catch (FormatException)
+								{
+									stackItem.Offset = 0;
+								}
+							}
 							break;
 					}
 				} while (xmlReader.MoveToNextAttribute());
@@ -909,7 +934,7 @@ namespace PellaLor.Common.Windows.Controls
 					{
 						case "src":
 							if (xmlReader.ReadAttributeValue())
-								if (xmlReader.NodeType == System.Xml.XmlNodeType.Text)
+								if (xmlReader.NodeType == System.Xml.XmlNodeType.Text && xmlReader.Value.Length > 0)
 								{
 									stackItem.Source = xmlReader.Value;
 									stackItem.IsImage = true;
@@ -948,7 +973,7 @@ namespace PellaLor.Common.Windows.Controls
 
 			// This check runs after the pop. A closing tag is written only while still inside a
 			// link, so an anchor's own end tag is never written.
-			if (((StackItem)stack.Peek()).IsLink)
+			if (elementType != ElementType.Brush && ((StackItem)stack.Peek()).IsLink)
 				xmlWriter.WriteEndElement();
 
 			return elementType;
@@ -1042,6 +1067,10 @@ namespace PellaLor.Common.Windows.Controls
                     currentText = stackItem.Text.Substring(i, textLength - i);
 
                     SizeF textSize = g.MeasureString(currentText, stackItem.Font, new SizeF(this.ClientRectangle.Width - offsetX, stackItem.Font.Height), stringFormat, out characterCount, out linesFilled);
+
+                    // At the line start at least one character is drawn, so the loop always advances.
+                    if (characterCount == 0 && offsetX == mPaddingX)
+                        characterCount = 1;
 
                     if (i + characterCount != textLength)
                         currentText = stackItem.Text.Substring(i, characterCount);
