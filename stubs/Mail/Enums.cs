@@ -27,7 +27,7 @@ namespace Stubs.Mail {
         Notes = 12,
         Tasks = 13,
         Drafts = 16,
-        FinderPath = 18,
+        PublicFoldersAllPublicFolders = 18,
         Conflicts = 19,
         SyncIssues = 20,
         LocalFailures = 21,
@@ -37,7 +37,7 @@ namespace Stubs.Mail {
         ToDo = 28,
         ManagedEmail = 29,
         SuggestedContacts = 30,
-        CommonViews = 31
+        PublicFoldersFavorites = 31
     }
 
     public enum AccountKind {

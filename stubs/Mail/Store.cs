@@ -79,14 +79,12 @@ namespace Stubs.Mail {
             RootFolder = new Folder(this, null, string.Empty);
             if (Kind == StoreKind.PublicFolders) {
                 IpmRootFolder = RootFolder.AddFolder("All Public Folders");
-                SetDefaultFolder(DefaultFolder.FinderPath, IpmRootFolder);
-                SetDefaultFolder(DefaultFolder.CommonViews, RootFolder.AddFolder("Favorites"));
+                SetDefaultFolder(DefaultFolder.PublicFoldersAllPublicFolders, IpmRootFolder);
+                SetDefaultFolder(DefaultFolder.PublicFoldersFavorites, RootFolder.AddFolder("Favorites"));
                 return;
             }
             bool personal = Kind == StoreKind.PstAnsi || Kind == StoreKind.PstUnicode;
             IpmRootFolder = RootFolder.AddFolder(personal ? "Top of Personal Folders" : "Top of Information Store");
-            SetDefaultFolder(DefaultFolder.FinderPath, RootFolder.AddFolder("Finder"));
-            SetDefaultFolder(DefaultFolder.CommonViews, RootFolder.AddFolder("Common Views"));
             SetDefaultFolder(DefaultFolder.ToDo, RootFolder.AddFolder("To-Do Search"));
             SetDefaultFolder(DefaultFolder.Inbox, IpmRootFolder.AddFolder("Inbox"));
             SetDefaultFolder(DefaultFolder.Outbox, IpmRootFolder.AddFolder("Outbox"));

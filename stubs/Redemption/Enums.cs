@@ -25,7 +25,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Client.Redemption {
         rdoDefaultFolderNotes = 12,
         rdoDefaultFolderTasks = 13,
         rdoDefaultFolderDrafts = 16,
-        rdoDefaultFolderFinderPath = 18,
+        rdoDefaultFolderPublicFoldersAllPublicFolders = 18,
         rdoDefaultFolderConflicts = 19,
         rdoDefaultFolderSyncIssues = 20,
         rdoDefaultFolderLocalFailures = 21,
@@ -35,7 +35,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Client.Redemption {
         rdoDefaultFolderToDo = 28,
         rdoDefaultFolderManagedEmail = 29,
         rdoDefaultFolderSuggestedContacts = 30,
-        rdoDefaultFolderCommonViews = 31,
+        rdoDefaultFolderPublicFoldersFavorites = 31,
         olFolderOutbox = 4,
         olFolderInbox = 6
     }

@@ -53,12 +53,11 @@ namespace PellaLor.Enterprise.Toolbar.Outlook.Mailbox.Redemption {
                     return rdoDefaultFolders.rdoDefaultFolderNotes;
                 case DefaultFolderTypeEnum.Outbox:
                     return rdoDefaultFolders.rdoDefaultFolderOutbox;
-                // The two public-folder values do not map name-for-name: AllPublicFolders goes to
-                // rdoDefaultFolderFinderPath and Favorites to rdoDefaultFolderCommonViews.
+                // The two public-folder values map to the matching public-folder locations.
                 case DefaultFolderTypeEnum.PublicFoldersAllPublicFolders:
-                    return rdoDefaultFolders.rdoDefaultFolderFinderPath;
+                    return rdoDefaultFolders.rdoDefaultFolderPublicFoldersAllPublicFolders;
                 case DefaultFolderTypeEnum.PublicFoldersFavorites:
-                    return rdoDefaultFolders.rdoDefaultFolderCommonViews;
+                    return rdoDefaultFolders.rdoDefaultFolderPublicFoldersFavorites;
                 case DefaultFolderTypeEnum.RssSubscriptions:
                     return rdoDefaultFolders.rdoDefaultFolderRssFeeds;
                 case DefaultFolderTypeEnum.SentMail:
