@@ -545,7 +545,7 @@ namespace PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService.Outlook.v4
             numberOfParsedToolbarCommands = commandCount;
             string smtpAddressesCommaSeparated = smtpAddressesLength > 0 ? Encoding.UTF8.GetString(attachmentData, offset, smtpAddressesLength) : String.Empty;
 
-            smtpAddresses = new List<string>(smtpAddressesCommaSeparated.Split(new []{ ',' }, numberOfParsedToolbarCommands, StringSplitOptions.RemoveEmptyEntries));
+            smtpAddresses = new List<string>(smtpAddressesCommaSeparated.Split(new []{ ',' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         public static bool ParseConfigurationMailToolbar_ViaWebProxy(byte[] data, out List<string> smtpAddresses, out List<ParsedToolbarCommand> parsedData)
