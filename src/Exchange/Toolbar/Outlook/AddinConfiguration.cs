@@ -1054,8 +1054,9 @@ namespace PellaLor.Exchange.Toolbar.Outlook
             {
                 // A null name is returned when no subkey matches this store id.
                 string subKeyName = AddinConfiguration.GetMailboxStoreSubKeyName(storeId);
-                subKey = Registry.CurrentUser.OpenSubKey(
-                    AddinConfiguration.REGISTRY_PATH + "\\" + subKeyName, false);
+                if (subKeyName != null)
+                    subKey = Registry.CurrentUser.OpenSubKey(
+                        AddinConfiguration.REGISTRY_PATH + "\\" + subKeyName, false);
                 if (subKey != null)
                 {
                     result = Convert.ToString(subKey.GetValue(
@@ -1166,8 +1167,9 @@ namespace PellaLor.Exchange.Toolbar.Outlook
             try
             {
                 string subKeyName = AddinConfiguration.GetMailboxStoreSubKeyName(storeId);
-                subKey = Registry.CurrentUser.OpenSubKey(
-                    AddinConfiguration.REGISTRY_PATH + "\\" + subKeyName, true);
+                if (subKeyName != null)
+                    subKey = Registry.CurrentUser.OpenSubKey(
+                        AddinConfiguration.REGISTRY_PATH + "\\" + subKeyName, true);
                 if (subKey != null)
                 {
                     subKey.SetValue(name, Convert.ToString(value));
@@ -1275,8 +1277,9 @@ namespace PellaLor.Exchange.Toolbar.Outlook
             try
             {
                 string subKeyName = AddinConfiguration.GetMailboxStoreSubKeyName(storeId);
-                subKey = Registry.CurrentUser.OpenSubKey(
-                    AddinConfiguration.REGISTRY_PATH + "\\" + subKeyName, true);
+                if (subKeyName != null)
+                    subKey = Registry.CurrentUser.OpenSubKey(
+                        AddinConfiguration.REGISTRY_PATH + "\\" + subKeyName, true);
                 if (subKey != null)
                 {
                     subKey.DeleteValue(name, false);
