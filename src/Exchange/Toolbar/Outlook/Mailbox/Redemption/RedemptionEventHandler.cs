@@ -74,7 +74,10 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
                 foreach (WrappedRDOStore delegatedInboxFolderStore in delegatedInboxFolderStores)
                 {
                     WrappedRDOStore store = delegatedInboxFolderStore;
-                    string inboxEntryIdPart = GetInboxFolderEntryId(store).Substring(40);
+                    string delegatedInboxEntryId = GetInboxFolderEntryId(store);
+                    if (string.IsNullOrEmpty(delegatedInboxEntryId))
+                        continue;
+                    string inboxEntryIdPart = delegatedInboxEntryId.Substring(40);
                     string inboxEntryId = primaryInboxStoreId + inboxEntryIdPart;
                     if (!_delegatedInboxFolders.ContainsKey(inboxEntryId))
                     {
@@ -168,7 +171,15 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
                             else
                             {
                                 step = 4;
-                                Pair<string, StoreTypeEnum> inboxFolderDetails = _delegatedInboxFolders[parentEntryID];
+                                Pair<string, StoreTypeEnum> inboxFolderDetails = default(Pair<string, StoreTypeEnum>);
+                                foreach (KeyValuePair<string, Pair<string, StoreTypeEnum>> delegatedInbox in _delegatedInboxFolders)
+                                {
+                                    if (EntryIdMatch(parentEntryID, delegatedInbox.Key))
+                                    {
+                                        inboxFolderDetails = delegatedInbox.Value;
+                                        break;
+                                    }
+                                }
                                 storeId = inboxFolderDetails.First;
                                 storeType = inboxFolderDetails.Second;
                             }
@@ -255,6 +266,8 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
                                             if (att.FileName.Equals("Config.dat"))
                                             {
                                                 step = 24;
+                                                byte[] configData2 = att.AsArray as byte[];
+
                                                 if ((AddinConfiguration.DebugSettings & DebugSettingsEnum.DoNotDeleteProcessedEmails) != DebugSettingsEnum.DoNotDeleteProcessedEmails)
                                                 {
                                                     step = 25;
@@ -262,9 +275,6 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Mailbox.Redemption
                                                     step = 26;
                                                 }
                                                 step = 27;
-
-
-                                                byte[] configData2 = att.AsArray as byte[];
 
                                                 step = 28;
                                                 this.OnToolbarCommandMessageReceived(ToolbarSettingsVersionTypeEnum.AttachmentOnly, null, configData2, storeTuple);
