@@ -114,7 +114,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
 
             //if load domain takes more than the form show, then toolbar has to be initialised when showing the form
 
-            if (ToolbarEnvironment.ToolbarEnabled != TriState.True && _initialisationWarningShown == false && Visible)
+            if (ToolbarEnvironment != null && ToolbarEnvironment.ToolbarEnabled != TriState.True && _initialisationWarningShown == false && Visible)
             {
                 // The flag is set before the warning is dispatched. Later VisibleChanged events
                 // then cannot queue a second warning.
