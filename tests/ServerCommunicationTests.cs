@@ -103,7 +103,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
 
             Assert.Equal(new[]
             {
-                "UriFormatException, WebProxyUrl=, requests: 1",
+                "no BusyForm, WebProxyUrl=, requests: 1",
                 "BusyForm shown, WebProxyUrl=http://OTHER:5000/Toolbar.axd, ForcedSynchronization=, CheckEnabled at http://OTHER:5000/Toolbar.axd",
                 "BusyForm shown, WebProxyUrl=, ForcedSynchronization=, CheckEnabled at http://SERVER:5000/Toolbar.axd"
             }, seen);

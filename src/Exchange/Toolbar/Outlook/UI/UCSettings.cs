@@ -493,10 +493,19 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
                 }
                 else
                 {
-                    // The text must parse as a URI here; new Uri throws on text it cannot parse.
+                    // The text must parse as an absolute URI; otherwise nothing is stored or
+                    // synchronized.
+                    Uri webProxyUri;
+
+                    if (!Uri.TryCreate(webProxyUrl, UriKind.Absolute, out webProxyUri))
+                    {
+                        _btnSynchronizeNow.Enabled = true;
+                        return;
+                    }
+
                     webProxyUrl = UserOutlookToolbarConfigurationMailHandler
                                    .FormatWebProxyUrl
-                                   (new Uri(webProxyUrl)
+                                   (webProxyUri
                                    );
 
                     var toolbarServiceSystemSettings = AddinConfiguration.GetToolbarServiceSystemSettings(activeSmtpAddress);
