@@ -171,7 +171,8 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
                 UpdateManager.Initialize();
                 if (UpdateManager.RunUpdate(ToolbarEnvironment.LanguageID, false, OnUpdateProgressCallback))
                 {
-                    Close();
+                    _wrkThread = null;
+                    this.SyncInvoke(() => Close());
                 }
                 else
                 {
