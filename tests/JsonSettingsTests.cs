@@ -68,5 +68,30 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             Assert.Equal(new[] { 1, 0, 2 }, read.Select(l => l.Count));
             Assert.Equal(json, Write(w => JSONSerializerConfiguration.Serializer.Serialize(w, read)));
         }
+
+        [Fact]
+        public void AnUnknownPropertyWithANestedObjectIsSkippedWhole()
+        {
+            const string unknown = "\"Later\":{\"UWLE\":[\"nested@x.com\"],\"Inner\":{\"A\":1}},";
+            SenderFilterUserSettings settings = new SenderFilterUserSettings();
+            settings.UserWhiteListEmails = new[] { "a@x.com" };
+            settings.WhitelistEmailAddressOnUnblock = false;
+
+            SenderFilterUserSettings read = new SenderFilterUserSettings();
+            read.JsonDeserialize(Reader(Write(settings.JsonSerialize).Insert(1, unknown)));
+
+            Assert.Equal(new[] { "a@x.com" }, read.UserWhiteListEmails);
+            Assert.False(read.WhitelistEmailAddressOnUnblock);
+
+            MailDirectionSettingsCollection<PolicyMailFilterSettings> collection = new MailDirectionSettingsCollection<PolicyMailFilterSettings>();
+            collection.Last().Add(new PolicyMailFilterSettings());
+            string json = Write(w => JSONSerializerConfiguration.Serializer.Serialize(w, collection));
+            int data = json.IndexOf("\"Data", System.StringComparison.Ordinal);
+
+            MailDirectionSettingsCollection<PolicyMailFilterSettings> readCollection =
+                JSONSerializerConfiguration.Serializer.Deserialize<MailDirectionSettingsCollection<PolicyMailFilterSettings>>(Reader(json.Insert(data, unknown)));
+
+            Assert.Equal(new[] { 0, 0, 1 }, readCollection.Select(l => l.Count));
+        }
     }
 }

@@ -127,7 +127,7 @@ namespace PellaLor.Common.Policy.Settings
                 else if (propertyName.StartsWith("Data", StringComparison.InvariantCulture))
                 {
                     int indexNo;
-                    // A name like "DataX" with no number is skipped without reading its value.
+                    // A name like "DataX" with no number is skipped together with its value.
                     if (Int32.TryParse(propertyName.Substring(4), out indexNo))
                     {
                         List<T> data = reader.ReadList(new List<T>(0));
@@ -137,6 +137,14 @@ namespace PellaLor.Common.Policy.Settings
                             nonEmptyData.Add(indexNo, data);
                         }
                     }
+                    else
+                    {
+                        reader.Skip();
+                    }
+                }
+                else
+                {
+                    reader.Skip();
                 }
             }
 
