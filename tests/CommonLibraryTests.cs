@@ -188,6 +188,17 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         }
 
         [Fact]
+        public void HtmlLabelPaintsEmptyLinksAndBrushesInsideLinks()
+        {
+            using (var label = new HtmlLabel { Size = new Size(200, 60) })
+            using (var bitmap = new Bitmap(200, 60))
+            {
+                label.Text = "<a id=\"empty\"/><a id=\"link\"><brush type=\"Linear\">in</brush> link</a>";
+                label.DrawToBitmap(bitmap, new Rectangle(0, 0, 200, 60));
+            }
+        }
+
+        [Fact]
         public void RandomNumbersStayInTheirRangeOnEveryThread()
         {
             int[] values = Enumerable.Range(0, 200).Select(i => GlobalRandomNumber.Next(10, 30)).ToArray();
