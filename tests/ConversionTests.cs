@@ -13,6 +13,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             Assert.Equal("5.0.0.4", Conversion.ConvertLongToVersionNumber(value));
             Assert.Equal(65538L, Conversion.ConvertVersionNumberToLong("1.2"));
             Assert.Equal("0", Conversion.ConvertLongToVersionNumber(0));
+            Assert.Equal("65535.1.2.3", Conversion.ConvertLongToVersionNumber(Conversion.ConvertVersionNumberToLong("65535.1.2.3")));
         }
 
         [Fact]
