@@ -112,7 +112,7 @@ namespace PellaLor.Common.Policy.Filter.Sender
       {
         // Entry 23 comes back with literal "{0}" markers from 667, so this second Format fills in
         // the filter name.
-        textString = string.Format(GetText(languageID, 23), GetText(languageID, 0)); // Insert filter name into "{0}"
+        textString = string.Format(GetText(languageID, 23), GetText(languageID, SenderFilterTextId.SenderFilter)); // Insert filter name into "{0}"
         // {8} of the help is the last "<br/><br/>", so this drops the final paragraph. When no
         // such break exists, the whole text is kept.
         int foundBreak = textString.LastIndexOf("<br/><br/>", System.StringComparison.InvariantCulture);
@@ -146,13 +146,13 @@ namespace PellaLor.Common.Policy.Filter.Sender
       }
       else if (textID == 42) // Format: Sender filter name only in {0}
       {
-        textString = string.Format(textString, GetText(languageID, 0));
+        textString = string.Format(textString, GetText(languageID, SenderFilterTextId.SenderFilter));
       }
       else if (textID == 45) // Format: Recipient help text
       {
         // {0} is the bold heading from entry 41, {1} the product name, {2} and {3} paragraph
         // breaks, {4} the sender filter name, {5} the first entry of common phrase 201.
-        textString = string.Format(textString, string.Format("<b>{0}</b><br/>", GetText(languageID, 41)), WhitelabelConfiguration.ProductName, "<br/><br/>", "<br/><br/>", GetText(languageID, 0), CommonPhrases.GetMultipleEntryText(languageID, 201)[0]);
+        textString = string.Format(textString, string.Format("<b>{0}</b><br/>", GetText(languageID, 41)), WhitelabelConfiguration.ProductName, "<br/><br/>", "<br/><br/>", GetText(languageID, SenderFilterTextId.SenderFilter), CommonPhrases.GetMultipleEntryText(languageID, 201)[0]);
       }
       #endregion Setup TranslatedStrings
 

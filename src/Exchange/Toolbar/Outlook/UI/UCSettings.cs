@@ -531,7 +531,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
 
                 busyForm.WaitText = AddinModuleTextResources.GetText
                                         (LanguageID,
-                                         11
+                                         AddinModuleTextResources.PleaseWait
                                         ) + @"...";
 
                 busyForm.Start();
@@ -660,34 +660,34 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
         /// </summary>
         private void SetTextResources(int languageID)
         {
-            _grbSettings.Text = AddinModuleTextResources.GetText(languageID, 35);
+            _grbSettings.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDSettings);
 
-            _lblSoftwareUpdateHeader.Text = AddinModuleTextResources.GetText(languageID, 36);
-            _lblChooseHowYouWantProductNameToUpdate.Text = AddinModuleTextResources.GetText(languageID, 38);
-            _lblCurrentVersion.Text = AddinModuleTextResources.GetText(languageID, 37);
-            _btnUpdate.Text = AddinModuleTextResources.GetText(languageID, 40);
-            _lblUpdateDisabledByAdministrator.Text = AddinModuleTextResources.GetText(languageID, 41);
+            _lblSoftwareUpdateHeader.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDSoftwareUpdates);
+            _lblChooseHowYouWantProductNameToUpdate.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDChooseHowYouWantProductNameToUpdate);
+            _lblCurrentVersion.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDCurrentVersion);
+            _btnUpdate.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDUpdate);
+            _lblUpdateDisabledByAdministrator.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDThisOptionHasBeenDisabledByTheSystemAdministrator);
             _lblUpdateDisabledByAdministrator.Visible = false;
 
-            _lblExchangeConfigurationSynchronization.Text = AddinModuleTextResources.GetText(languageID, 42);
-            _lblExchangeConfigurationSynchronizationDescription.Text = AddinModuleTextResources.GetText(languageID, 43);
-            _lblExchangeConfigurationSynchronizationHowOften.Text = AddinModuleTextResources.GetText(languageID, 44);
-            _lblExchangeConfigurationSynchronizationDisabledByAdministrator.Text = AddinModuleTextResources.GetText(languageID, 41);
+            _lblExchangeConfigurationSynchronization.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDExchangeConfigurationSynchronization);
+            _lblExchangeConfigurationSynchronizationDescription.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDTheProductNamePeriodicallySynchronizesDataWithTheExchangeServer);
+            _lblExchangeConfigurationSynchronizationHowOften.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDChooseHowYouWantProductNameToSynchronize);
+            _lblExchangeConfigurationSynchronizationDisabledByAdministrator.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDThisOptionHasBeenDisabledByTheSystemAdministrator);
             _lblExchangeConfigurationSynchronizationDisabledByAdministrator.Visible = false;
 
-            _lblExchangeConfigurationPrimaryOwnerOfSettings.Text = AddinModuleTextResources.GetText(languageID, 46);
+            _lblExchangeConfigurationPrimaryOwnerOfSettings.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDPrimaryOwnerOfSettings);
 
-            _lblExchangeConfigurationSynchronizationPrimaryEmailAddress.Text = AddinModuleTextResources.GetText(languageID, 64);
-            _lblExchangeConfigurationSynchronizationAdministrationModuleAddress.Text = AddinModuleTextResources.GetText(languageID, 65);
+            _lblExchangeConfigurationSynchronizationPrimaryEmailAddress.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDPrimaryEmailAddress);
+            _lblExchangeConfigurationSynchronizationAdministrationModuleAddress.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDAdministrationModuleAddress);
 
-            _lblSettingsLanguageChooseTheLanguage.Text = AddinModuleTextResources.GetText(languageID, 48);
-            _lblSoftwareLanguageHeader.Text = AddinModuleTextResources.GetText(languageID, 49);
-            _btnLanguageUpdate.Text = AddinModuleTextResources.GetText(languageID, 40);
+            _lblSettingsLanguageChooseTheLanguage.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDChooseTheLanguageDisplayedByProductName);
+            _lblSoftwareLanguageHeader.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDLanguage);
+            _btnLanguageUpdate.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDUpdate);
 
-            _btnSynchronizeNow.Text = AddinModuleTextResources.GetText(languageID, 66);
+            _btnSynchronizeNow.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDSynchronizeNow);
 
-            _btnPublicFoldersUpdate.Text = AddinModuleTextResources.GetText(languageID, 40);
-            _lblPublicFoldersRequiresRestartOfOutlook.Text = AddinModuleTextResources.GetText(languageID, 69);
+            _btnPublicFoldersUpdate.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDUpdate);
+            _lblPublicFoldersRequiresRestartOfOutlook.Text = AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDRequiresRestartOfOutlookToTakeEffect);
 
             //First reset the contents of the comboBox and save the
             //previous selected index for reassigning it after repopulation of the combobox
@@ -836,11 +836,11 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
             // Order matters: index 0 must stay "Yes" and index 1 "No" to match the disable-flag
             // mapping.
             _cbPublicFolders.Items.Add
-                (CommonPhrases.GetText(languageID, 6)   //Yes
+                (CommonPhrases.GetText(languageID, CommonPhrases.ResourceFields.YesPhrase)
                 );
 
             _cbPublicFolders.Items.Add
-                (CommonPhrases.GetText(languageID, 7)   //No
+                (CommonPhrases.GetText(languageID, CommonPhrases.ResourceFields.NoPhrase)
                 );
 
             _cbPublicFolders.SelectedIndex =

@@ -72,7 +72,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
             ObjectContainer.ResolveSingleton<AddinBackgroundWorker>(true).EndUpdateCheckHandling();
 
             // This replaces the designer title placeholder with the localized title.
-            Text = String.Format(AddinModuleTextResources.GetText(LanguageID, 24), AddinConfiguration.ProductShortName(LanguageID));
+            Text = String.Format(AddinModuleTextResources.GetText(LanguageID, AddinModuleTextResources.TextIDUpdateProductName), AddinConfiguration.ProductShortName(LanguageID));
             // The check starts in the constructor, before the form is shown. Both buttons stay
             // disabled (designer default) until it finishes. IsBackground keeps the thread from
             // holding the process open.
@@ -115,7 +115,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
             // check end without an unhandled error.
             try
             {
-                OnUpdateProgressCallback(0, 100, AddinModuleTextResources.GetText(ToolbarEnvironment.LanguageID, 25));
+                OnUpdateProgressCallback(0, 100, AddinModuleTextResources.GetText(ToolbarEnvironment.LanguageID, AddinModuleTextResources.TextIDRetrievingUpdateInformation));
                 // The first progress message stays visible for at least half a second before the
                 // check starts.
                 Thread.Sleep(500);
@@ -139,7 +139,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
                                             {
                                                 _btnClose.Enabled = true;
                                                 _btnUpdate.Enabled = false;
-                                                _lblProgressText.Text = "<html><body>" + String.Format(AddinModuleTextResources.GetText(ToolbarEnvironment.LanguageID, 28), AddinConfiguration.ProductName,
+                                                _lblProgressText.Text = "<html><body>" + String.Format(AddinModuleTextResources.GetText(ToolbarEnvironment.LanguageID, AddinModuleTextResources.TextIDAlreadyLatestVersion), AddinConfiguration.ProductName,
                                                                                                        AddinConfiguration.ProductVersion) + "</body></html>";
                                             });
                 }
@@ -183,7 +183,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.UI
                                                 _btnClose.Enabled = true;
                                                 _btnUpdate.Enabled = false;
                                                 _lblProgressText.Text =
-                                                    "<html><body>" + AddinModuleTextResources.GetText(ToolbarEnvironment.LanguageID, 29) + "</body></html>";
+                                                    "<html><body>" + AddinModuleTextResources.GetText(ToolbarEnvironment.LanguageID, AddinModuleTextResources.TextIDFailedToDownloadUpdate) + "</body></html>";
                                             });
                 }
             }

@@ -42,7 +42,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Update
             bool installerLaunched = false;
             string downloadDirectory = string.Empty;
 
-            SetProgress(15, AddinModuleTextResources.GetText(languageID, 25), callback);
+            SetProgress(15, AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDRetrievingUpdateInformation), callback);
 
             ProductUpdateResponseParser responseParser;
             if (CheckForUpdate(languageID, isAutoUpdate, out responseParser) && responseParser.HasAvailableFiles)
@@ -65,7 +65,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Update
                             }
 
                             SetProgress(15 + Convert.ToInt32((index + 1) * progressPerFile),
-                                string.Format(AddinModuleTextResources.GetText(languageID, 26), fileEntry.Filename), callback);
+                                string.Format(AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDDownloadingFilename), fileEntry.Filename), callback);
 
                             if (!DownloadFile(responseParser, fileEntry, downloadDirectory))
                             {
@@ -104,7 +104,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Update
 
             if (callback != null)
             {
-                SetProgress(100, AddinModuleTextResources.GetText(languageID, 27), callback);
+                SetProgress(100, AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDFinished), callback);
                 Thread.Sleep(250);
             }
 
@@ -119,7 +119,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Update
         {
             TraceManager.TraceSource.TraceEvent(TraceEventType.Verbose, 0, "UpdateManager.CheckForUpdate() ; Checking for update");
 
-            SetProgress(15, AddinModuleTextResources.GetText(languageID, 25), callback);
+            SetProgress(15, AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDRetrievingUpdateInformation), callback);
             if (callback != null)
             {
                 Thread.Sleep(250);
@@ -130,8 +130,8 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Update
             if (callback != null)
             {
                 SetProgress(100, updateAvailable
-                    ? AddinModuleTextResources.GetText(languageID, 30)
-                    : AddinModuleTextResources.GetText(languageID, 27), callback);
+                    ? AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDAnUpdateExistsForTheToolbar)
+                    : AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDFinished), callback);
                 Thread.Sleep(250);
             }
 
@@ -145,7 +145,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Update
             if (CheckForUpdate(languageID, isAutoUpdate, out responseParser) && responseParser.HasAvailableFiles)
             {
                 updateAvailable = true;
-                description = string.Format(AddinModuleTextResources.GetText(languageID, 31),
+                description = string.Format(AddinModuleTextResources.GetText(languageID, AddinModuleTextResources.TextIDNewVersionIsAvailableForUpdate),
                                   AddinConfiguration.ProductShortName(languageID),
                                   "v" + Conversion.ConvertLongToVersionNumber(responseParser.FileList[0].LastSeenNumber))
                               + "\r\n\r\n" + responseParser.Description;

@@ -175,8 +175,8 @@ namespace PellaLor.Common.Policy.Filter.Language.Toolbar.Outlook
 
     private void SetTextResources(int languageID)
     {
-      _tabPageConfiguration.Text = CommonPhrases.GetText(languageID, 37);
-      _tabPageHelp.Text = CommonPhrases.GetText(languageID, 31);
+      _tabPageConfiguration.Text = CommonPhrases.GetText(languageID, CommonPhrases.SID.Configuration);
+      _tabPageHelp.Text = CommonPhrases.GetText(languageID, CommonPhraseID.Help);
 
       _rdbOnlyReceive.Text = LanguageFilterTextResource.GetText(languageID, 2);
       _rdbDontReceive.Text = LanguageFilterTextResource.GetText(languageID, 3);
