@@ -39,28 +39,27 @@ namespace PellaLor.Common.IO {
             // name to CreateFile; elsewhere (Mono on Unix) kernel32 is not there, so the managed
             // FileStream opens the file.
             if (!IsNullOrEmpty(path) && Environment.OSVersion.Platform == PlatformID.Win32NT) {
-                var shareModeUnmanaged = 0u;
-                // Although named for share mode, this holds the CreateFile creation disposition.
+                var creationDispositionUnmanaged = 0u;
                 // Append maps to OPEN_ALWAYS because CreateFile has no append mode; the seek after
                 // opening supplies it.
                 switch (mode) {
                     case FileMode.Open:
-                        shareModeUnmanaged = Win32Kernel.OPEN_EXISTING;
+                        creationDispositionUnmanaged = Win32Kernel.OPEN_EXISTING;
                         break;
                     case FileMode.OpenOrCreate:
-                        shareModeUnmanaged = Win32Kernel.OPEN_ALWAYS;
+                        creationDispositionUnmanaged = Win32Kernel.OPEN_ALWAYS;
                         break;
                     case FileMode.Append:
-                        shareModeUnmanaged = Win32Kernel.OPEN_ALWAYS;
+                        creationDispositionUnmanaged = Win32Kernel.OPEN_ALWAYS;
                         break;
                     case FileMode.Create:
-                        shareModeUnmanaged = Win32Kernel.CREATE_ALWAYS;
+                        creationDispositionUnmanaged = Win32Kernel.CREATE_ALWAYS;
                         break;
                     case FileMode.CreateNew:
-                        shareModeUnmanaged = Win32Kernel.CREATE_NEW;
+                        creationDispositionUnmanaged = Win32Kernel.CREATE_NEW;
                         break;
                     case FileMode.Truncate:
-                        shareModeUnmanaged = Win32Kernel.TRUNCATE_EXISTING;
+                        creationDispositionUnmanaged = Win32Kernel.TRUNCATE_EXISTING;
                         break;
                 }
 
@@ -100,7 +99,7 @@ namespace PellaLor.Common.IO {
 
                 // Flags and attributes are zero, so the file gets no special attributes or flags
                 // from this call.
-                var handle = Win32Kernel.CreateFile(path, accessUnmanaged, shareUnmanaged, IntPtr.Zero, shareModeUnmanaged, 0, IntPtr.Zero);
+                var handle = Win32Kernel.CreateFile(path, accessUnmanaged, shareUnmanaged, IntPtr.Zero, creationDispositionUnmanaged, 0, IntPtr.Zero);
                 if (handle.IsInvalid) {
                     // The last Win32 error is converted to a failure HRESULT, so ThrowExceptionForHR
                     // throws and the invalid handle never reaches the FileStream constructor.
