@@ -17,7 +17,7 @@ using Xunit;
 
 namespace PellaLor.Exchange.Toolbar.Outlook.Tests
 {
-    // The Common library's public types that no add-in job reaches.
+    // The Common library's public types that the add-in itself does not call.
     public class CommonLibraryTests
     {
         [Serializable]

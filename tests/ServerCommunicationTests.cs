@@ -27,7 +27,7 @@ using Xunit;
 
 namespace PellaLor.Exchange.Toolbar.Outlook.Tests
 {
-    // Configuration by mail, periodic synchronisation, Synchronize now and the logo (jobs J3, J5, J6, J19), and the
+    // Configuration by mail, periodic synchronisation, Synchronize now and the logo, and the
     // rules of the configuration mails they rest on.
     [Collection(AddinHostCollection.Name)]
     public class ServerCommunicationTests
@@ -115,7 +115,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             session.WaitFor(() => session.Value("ToolbarEnabled") == "1", "enabled at start");
             string refused = session.ClickSynchronizeNow("http//no address");
             yield return refused + ", WebProxyUrl=" + session.Value("WebProxyUrl") + ", requests: " + session.Service.Requests.Count;
-            foreach (string typed in new[] { "http://" + session.OtherAddress + ":5000/", "" })
+            foreach (string typed in new[] { "http://" + session.OtherAddress + ":" + ToolbarService.Port + "/", "" })
             {
                 string busy = session.ClickSynchronizeNow(typed);
                 ServiceRequest request = session.Service.Requests.Last();
@@ -127,7 +127,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         [Fact]
         public void TheServicesLogoIsShownAtOutlook12AndItsClickOpensTheBrowserOnItsSite()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "i12-browser-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(Path.GetTempPath(), "browser-" + Guid.NewGuid().ToString("N"));
             string browser = Path.Combine(folder, "browser.exe");
             Directory.CreateDirectory(folder);
             File.WriteAllText(browser, "#!/bin/sh\necho \"$@\" > \"" + Path.Combine(folder, "opened.txt") + "\"\n");

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace PellaLor.Exchange.Toolbar.Outlook.Tests
 {
-    public class CommonGapsTests
+    public class ObfuscatorAndMailStrategyTests
     {
         [Fact]
         public void ObfuscatedFileSavesScrambledAndLoadsBackExact()
