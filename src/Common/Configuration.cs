@@ -27,8 +27,7 @@ namespace PellaLor.Common
 		{
 			get
 			{
-				Version version = Environment.OSVersion.Version;
-				return Environment.OSVersion.Platform == PlatformID.Win32NT && version >= new Version(6, 2);
+				return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= new Version(6, 2);
 			}
 		}
 	}

@@ -69,7 +69,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Client.Redemption {
         }
 
         public rdoAccountType AccountType {
-            get { return (rdoAccountType)(int)Data.Kind; }
+            get { return (rdoAccountType)Data.Kind; }
         }
 
         public string SMTPAddress {

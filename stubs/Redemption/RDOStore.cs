@@ -63,7 +63,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Client.Redemption {
         }
 
         public TxStoreKind StoreKind {
-            get { return (TxStoreKind)(int)Data.Kind; }
+            get { return (TxStoreKind)Data.Kind; }
         }
 
         public RDOFolder IPMRootFolder {
@@ -71,7 +71,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Client.Redemption {
         }
 
         public RDOFolder GetDefaultFolder(rdoDefaultFolders FolderType) {
-            Folder folder = Data.GetDefaultFolder((DefaultFolder)(int)FolderType);
+            Folder folder = Data.GetDefaultFolder((DefaultFolder)FolderType);
             if (folder == null) {
                 throw MapiErrors.Error(MapiErrors.NotFound, "The store \"" + Data.Name + "\" has no default folder " + FolderType);
             }

@@ -27,7 +27,7 @@ namespace PellaLor.Common.IO {
         /// <param name="count">Number of bytes to deobfuscate.</param>
         public static void DeObfuscate(byte[] buffer, int offset, int count) {
             for (var i = 0; i < count; i++) {
-                buffer[offset + i] = (byte)((byte)(buffer[offset + i] - i) ^ _key[i % _key.Length]);
+                buffer[offset + i] = (byte)((buffer[offset + i] - i) ^ _key[i % _key.Length]);
             }
         }
     }
