@@ -23,6 +23,24 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         public const string Name = "Add-in host";
     }
 
+    /// <summary>
+    /// The add-in reads InstallationPath once per AppDomain and the host writes it only where missing, so a key left
+    /// by a run from another folder would send this run to that folder's Resources: every domain of the run starts
+    /// with the value of this build.
+    /// </summary>
+    internal static class InstallationPathOfThisBuild
+    {
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Write()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(AddinHost.RegistryPath))
+            {
+                key.DeleteValue("InstallationPath", false);
+            }
+            AddinHost.EnsureRegistryKey();
+        }
+    }
+
     /// <summary>What one start left: the registry state of the address, the main ribbon's buttons, the service's log.</summary>
     [Serializable]
     public sealed class StartReport
@@ -180,5 +198,14 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             }
             return null;
         }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>net48 has no such attribute; the compiler needs one by this name to emit a module initializer.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
     }
 }
