@@ -59,12 +59,23 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
     {
         public static StartReport Start(string address, string expectedToolbarEnabled, params string[] disabledAddresses)
         {
+            return InOutlookDomain<AddinStart, StartReport>(start => start.Run(address, expectedToolbarEnabled, disabledAddresses));
+        }
+
+        /// <summary>A new AppDomain of this run's folder, as an Outlook process that loads the add-in.</summary>
+        internal static AppDomain NewOutlookDomain()
+        {
             AppDomainSetup current = AppDomain.CurrentDomain.SetupInformation;
-            AppDomain domain = AppDomain.CreateDomain("Outlook", null, new AppDomainSetup { ApplicationBase = current.ApplicationBase, ConfigurationFile = current.ConfigurationFile });
+            return AppDomain.CreateDomain("Outlook", null, new AppDomainSetup { ApplicationBase = current.ApplicationBase, ConfigurationFile = current.ConfigurationFile });
+        }
+
+        /// <summary>Runs <paramref name="run"/> on a new T made in a new Outlook domain, and unloads that domain.</summary>
+        internal static TResult InOutlookDomain<T, TResult>(Func<T, TResult> run) where T : MarshalByRefObject
+        {
+            AppDomain domain = NewOutlookDomain();
             try
             {
-                var start = (AddinStart)domain.CreateInstanceAndUnwrap(typeof(AddinStart).Assembly.FullName, typeof(AddinStart).FullName);
-                return start.Run(address, expectedToolbarEnabled, disabledAddresses);
+                return run((T)domain.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName));
             }
             finally
             {

@@ -76,26 +76,12 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
 
         public static CacheModeReport Run(string button, bool freshRegistry)
         {
-            return InDomain(start => start.RunHere(button, freshRegistry));
+            return AddinHarness.InOutlookDomain<CacheModeStart, CacheModeReport>(start => start.RunHere(button, freshRegistry));
         }
 
         public static ShutdownReport Shutdown()
         {
-            return InDomain(start => start.ShutdownHere());
-        }
-
-        private static T InDomain<T>(Func<CacheModeStart, T> run)
-        {
-            AppDomainSetup current = AppDomain.CurrentDomain.SetupInformation;
-            AppDomain domain = AppDomain.CreateDomain("Outlook", null, new AppDomainSetup { ApplicationBase = current.ApplicationBase, ConfigurationFile = current.ConfigurationFile });
-            try
-            {
-                return run((CacheModeStart)domain.CreateInstanceAndUnwrap(typeof(CacheModeStart).Assembly.FullName, typeof(CacheModeStart).FullName));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            return AddinHarness.InOutlookDomain<CacheModeStart, ShutdownReport>(start => start.ShutdownHere());
         }
 
         /// <summary>Starts with the warning's button clicked when it shows, until the toolbar is enabled; then unloads.</summary>

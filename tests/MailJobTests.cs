@@ -280,8 +280,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
 
         public AddinSession(string hostVersion = "16.0.0.0", string serverVersion = "5.0.0.4", string registryValues = null, string disabled = null)
         {
-            AppDomainSetup current = AppDomain.CurrentDomain.SetupInformation;
-            _domain = AppDomain.CreateDomain("Outlook", null, new AppDomainSetup { ApplicationBase = current.ApplicationBase, ConfigurationFile = current.ConfigurationFile });
+            _domain = AddinHarness.NewOutlookDomain();
             Run = (MailJobRun)_domain.CreateInstanceAndUnwrap(typeof(MailJobRun).Assembly.FullName, typeof(MailJobRun).FullName);
             try
             {

@@ -340,17 +340,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
 
         public static string[] Run(string scenario, SessionOptions options)
         {
-            AppDomainSetup current = AppDomain.CurrentDomain.SetupInformation;
-            AppDomain domain = AppDomain.CreateDomain("Outlook", null, new AppDomainSetup { ApplicationBase = current.ApplicationBase, ConfigurationFile = current.ConfigurationFile });
-            try
-            {
-                var session = (ServerSession)domain.CreateInstanceAndUnwrap(typeof(ServerSession).Assembly.FullName, typeof(ServerSession).FullName);
-                return session.Start(scenario, options);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            return AddinHarness.InOutlookDomain<ServerSession, string[]>(session => session.Start(scenario, options));
         }
 
         public string[] Start(string scenario, SessionOptions options)

@@ -157,16 +157,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
     {
         public static UpdateReport Start(string folder, int? updateTypeLock)
         {
-            AppDomainSetup current = AppDomain.CurrentDomain.SetupInformation;
-            AppDomain domain = AppDomain.CreateDomain("Outlook", null, new AppDomainSetup { ApplicationBase = current.ApplicationBase, ConfigurationFile = current.ConfigurationFile });
-            try
-            {
-                return ((UpdateRun)domain.CreateInstanceAndUnwrap(typeof(UpdateRun).Assembly.FullName, typeof(UpdateRun).FullName)).Run(folder, updateTypeLock);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            return AddinHarness.InOutlookDomain<UpdateRun, UpdateReport>(run => run.Run(folder, updateTypeLock));
         }
 
         private static T Field<T>(UpdateForm form, string name)
