@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using AddinExpress.MSO;
@@ -60,6 +61,19 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         public static StartReport Start(string address, string expectedToolbarEnabled, params string[] disabledAddresses)
         {
             return InOutlookDomain<AddinStart, StartReport>(start => start.Run(address, expectedToolbarEnabled, disabledAddresses));
+        }
+
+        /// <summary>A private field of the object or of one of its base classes.</summary>
+        internal static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); ; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+                if (field != null)
+                {
+                    return (T)field.GetValue(owner);
+                }
+            }
         }
 
         /// <summary>A new AppDomain of this run's folder, as an Outlook process that loads the add-in.</summary>

@@ -21,6 +21,7 @@ using PellaLor.Exchange.Plugin.v1.Client.Service.ToolbarService;
 using PellaLor.Exchange.Toolbar.Outlook.Resources;
 using PellaLor.Exchange.Toolbar.Outlook.UI;
 using Xunit;
+using static PellaLor.Exchange.Toolbar.Outlook.Tests.AddinHarness;
 
 namespace PellaLor.Exchange.Toolbar.Outlook.Tests
 {
@@ -112,19 +113,6 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
                     }
                 }
                 key.DeleteSubKeyTree("MailboxStoreTest", false);
-            }
-        }
-
-        // A private field of the control or of one of its base classes.
-        private static T Field<T>(object control, string name)
-        {
-            for (Type type = control.GetType(); ; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
-                if (field != null)
-                {
-                    return (T)field.GetValue(control);
-                }
             }
         }
 

@@ -316,7 +316,6 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
     public sealed class MailJobRun : MarshalByRefObject
     {
         private const string Alice = "alice@contoso.test";
-        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
         private static readonly string[] ProfileLines =
         {
@@ -383,7 +382,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             _watcher.Start();
             Application.Idle += Application_Idle;
             _host.Start();
-            WaitFor(() => AddinStart.AddressValue(Alice, "ToolbarEnabled") == "1" && Enabled(hostVersion.StartsWith("16") ? "ribbon" : "bar", "Block"));
+            AddinStart.WaitFor(() => AddinStart.AddressValue(Alice, "ToolbarEnabled") == "1" && Enabled(hostVersion.StartsWith("16") ? "ribbon" : "bar", "Block"));
             _filterSettingsSeen = Requests(ToolbarCommandTypeEnum.FilterSettings).Length;
         }
 
@@ -499,14 +498,14 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         /// <summary>Waits for the first request of the type, then for the add-in to end its run.</summary>
         public Request WaitFor(ToolbarCommandTypeEnum type)
         {
-            WaitFor(() => Requests(type).Length != 0 && !Application.OpenForms.OfType<Form>().Any(form => form.GetType().Name == "ApplyMailActionsForm"));
+            AddinStart.WaitFor(() => Requests(type).Length != 0 && !Application.OpenForms.OfType<Form>().Any(form => form.GetType().Name == "ApplyMailActionsForm"));
             return Requests(type)[0];
         }
 
         /// <summary>Waits for the next FilterSettings request and gives its sender lists.</summary>
         public SenderLists WaitForSenderLists()
         {
-            WaitFor(() => Requests(ToolbarCommandTypeEnum.FilterSettings).Length > _filterSettingsSeen);
+            AddinStart.WaitFor(() => Requests(ToolbarCommandTypeEnum.FilterSettings).Length > _filterSettingsSeen);
             Request request = Requests(ToolbarCommandTypeEnum.FilterSettings)[_filterSettingsSeen++];
             Func<string, string> list = name => request.DataLines.Select(line => line.Substring(line.IndexOf("::", StringComparison.Ordinal) + 2)).Single(line => line.StartsWith(name + "=", StringComparison.Ordinal));
             return new SenderLists { UWLE = list("UWLE"), UWLD = list("UWLD"), UBLE = list("UBLE"), UBLD = list("UBLD") };
@@ -515,7 +514,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         /// <summary>Waits until a dialog of the type (its class name) opened and was closed again.</summary>
         public void WaitForDialog(string typeName)
         {
-            WaitFor(() => _dialogs.Contains(typeName) && !Application.OpenForms.OfType<Form>().Any(form => form.GetType().Name == typeName));
+            AddinStart.WaitFor(() => _dialogs.Contains(typeName) && !Application.OpenForms.OfType<Form>().Any(form => form.GetType().Name == typeName));
             Pump(300);
         }
 
@@ -553,20 +552,6 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
                 {
                     form.BeginInvoke(new MethodInvoker(form.Close));
                 }
-            }
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            Stopwatch waited = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (waited.Elapsed > Timeout)
-                {
-                    throw new TimeoutException("The add-in did not reach the expected state in time");
-                }
-                Application.DoEvents();
-                Thread.Sleep(10);
             }
         }
 

@@ -463,11 +463,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
         /// <summary>A control of the main (explorer) ribbon by its caption.</summary>
         public ADXRibbonComponent Button(string caption)
         {
-            return Host.Module.GetContainer().Components.OfType<ADXRibbonTab>()
-                .Where(tab => (tab.Ribbons & ADXRibbons.msrOutlookExplorer) != 0)
-                .SelectMany(tab => tab.Controls.OfType<ADXRibbonGroup>())
-                .SelectMany(group => group.Controls)
-                .First(control => control.Caption == caption);
+            return AddinStart.Button(Host, caption);
         }
 
         /// <summary>
@@ -482,13 +478,13 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             {
                 form.Controls.Add(page);
                 form.Show();
-                Field<TextBox>(page, "_txtExchangeConfigurationSynchronizationAdministrationModuleAddress").Text = typed;
+                AddinHarness.Field<TextBox>(page, "_txtExchangeConfigurationSynchronizationAdministrationModuleAddress").Text = typed;
                 bool busy = false;
                 timer.Tick += (sender, e) => busy |= Application.OpenForms.OfType<BusyForm>().Any(open => open.Visible);
                 timer.Start();
                 try
                 {
-                    Field<Button>(page, "_btnSynchronizeNow").PerformClick();
+                    AddinHarness.Field<Button>(page, "_btnSynchronizeNow").PerformClick();
                 }
                 catch (Exception ex)
                 {
@@ -496,11 +492,6 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
                 }
                 return busy ? "BusyForm shown" : "no BusyForm";
             }
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
     }
 }

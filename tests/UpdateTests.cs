@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -160,11 +159,6 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             return AddinHarness.InOutlookDomain<UpdateRun, UpdateReport>(run => run.Run(folder, updateTypeLock));
         }
 
-        private static T Field<T>(UpdateForm form, string name)
-        {
-            return (T)typeof(UpdateForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-        }
-
         public UpdateReport Run(string folder, int? updateTypeLock)
         {
             Registry.CurrentUser.DeleteSubKeyTree(AddinHost.RegistryPath, false);
@@ -185,7 +179,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             {
                 // The innermost dialog: checks posted while the add-in was still busy starting open nested ones.
                 UpdateForm form = Application.OpenForms.OfType<UpdateForm>().LastOrDefault();
-                TextBox notes = form != null ? Field<TextBox>(form, "_txtReleaseNotes") : null;
+                TextBox notes = form != null ? AddinHarness.Field<TextBox>(form, "_txtReleaseNotes") : null;
                 if (notes == null || notes.Text.Length == 0 || form == clicked)
                 {
                     return;
@@ -199,7 +193,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
                 clicked = form;
                 // The check restarts when the dialog goes: back to the code's own interval.
                 UpdateService.SetCheckInterval(null);
-                Field<Button>(form, "_btnUpdate").PerformClick();
+                AddinHarness.Field<Button>(form, "_btnUpdate").PerformClick();
             };
             try
             {
