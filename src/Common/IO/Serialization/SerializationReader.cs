@@ -19,9 +19,14 @@ namespace PellaLor.Common.IO.Serialization
         private readonly Type[] _types;
 
         public SerializationReader(byte[] data)
-            : base(new MemoryStream(data, 0, ReadTableOffset(data), false))
+            : this(data, ReadTableOffset(data))
         {
-            using (BinaryReader tableReader = new BinaryReader(new MemoryStream(data, ReadTableOffset(data), data.Length - 4 - ReadTableOffset(data), false)))
+        }
+
+        private SerializationReader(byte[] data, int tableOffset)
+            : base(new MemoryStream(data, 0, tableOffset, false))
+        {
+            using (BinaryReader tableReader = new BinaryReader(new MemoryStream(data, tableOffset, data.Length - 4 - tableOffset, false)))
             {
                 _types = new Type[tableReader.ReadInt32()];
                 for (int i = 0; i != _types.Length; i++)
@@ -74,47 +79,17 @@ namespace PellaLor.Common.IO.Serialization
 
         public string[] ReadStringArray()
         {
-            int length = ReadInt32();
-            if (length == -1)
-            {
-                return null;
-            }
-            string[] values = new string[length];
-            for (int i = 0; i != length; i++)
-            {
-                values[i] = ReadString();
-            }
-            return values;
+            return ReadArray(ReadString);
         }
 
         public int[] ReadInt32Array()
         {
-            int length = ReadInt32();
-            if (length == -1)
-            {
-                return null;
-            }
-            int[] values = new int[length];
-            for (int i = 0; i != length; i++)
-            {
-                values[i] = ReadInt32();
-            }
-            return values;
+            return ReadArray(ReadInt32);
         }
 
         public uint[] ReadUInt32Array()
         {
-            int length = ReadInt32();
-            if (length == -1)
-            {
-                return null;
-            }
-            uint[] values = new uint[length];
-            for (int i = 0; i != length; i++)
-            {
-                values[i] = ReadUInt32();
-            }
-            return values;
+            return ReadArray(ReadUInt32);
         }
 
         public Dictionary<K, V> ReadDictionary<K, V>()
@@ -180,12 +155,10 @@ namespace PellaLor.Common.IO.Serialization
                 case SerializedType.Surrogate:
                     {
                         Type type = ReadType();
-                        foreach (IFastSerializationTypeSurrogate surrogate in SerializationWriter.TypeSurrogates)
+                        IFastSerializationTypeSurrogate surrogate = SerializationWriter.FindSurrogate(type);
+                        if (surrogate != null)
                         {
-                            if (surrogate.SupportsType(type))
-                            {
-                                return surrogate.Deserialize(this, type);
-                            }
+                            return surrogate.Deserialize(this, type);
                         }
                         throw new InvalidOperationException(String.Format("No surrogate registered for Type: {0}", type));
                     }
@@ -209,6 +182,24 @@ namespace PellaLor.Common.IO.Serialization
         }
 
         #endregion
+
+        /// <summary>
+        /// Length first (-1 for null), then each item.
+        /// </summary>
+        private T[] ReadArray<T>(Func<T> readItem)
+        {
+            int length = ReadInt32();
+            if (length == -1)
+            {
+                return null;
+            }
+            T[] values = new T[length];
+            for (int i = 0; i != length; i++)
+            {
+                values[i] = readItem();
+            }
+            return values;
+        }
 
         private Type ReadType()
         {

@@ -54,43 +54,19 @@ namespace PellaLor.Common.IO.Serialization
             base.Write(value.ToByteArray());
         }
 
-        /// <summary>
-        /// Length first (-1 for null), then each string.
-        /// </summary>
         public void Write(string[] values)
         {
-            base.Write(values == null ? -1 : values.Length);
-            if (values != null)
-            {
-                for (int i = 0; i != values.Length; i++)
-                {
-                    base.Write(values[i]);
-                }
-            }
+            WriteArray(values, base.Write);
         }
 
         public void Write(int[] values)
         {
-            base.Write(values == null ? -1 : values.Length);
-            if (values != null)
-            {
-                for (int i = 0; i != values.Length; i++)
-                {
-                    base.Write(values[i]);
-                }
-            }
+            WriteArray(values, base.Write);
         }
 
         public void Write(uint[] values)
         {
-            base.Write(values == null ? -1 : values.Length);
-            if (values != null)
-            {
-                for (int i = 0; i != values.Length; i++)
-                {
-                    base.Write(values[i]);
-                }
-            }
+            WriteArray(values, base.Write);
         }
 
         /// <summary>
@@ -243,20 +219,39 @@ namespace PellaLor.Common.IO.Serialization
             base.Write(token);
         }
 
-        private void WriteOtherObject(Type type, object value)
+        /// <summary>
+        /// The first registered surrogate that supports the type, or null.
+        /// </summary>
+        internal static IFastSerializationTypeSurrogate FindSurrogate(Type type)
         {
-            foreach (IFastSerializationTypeSurrogate surrogate in _typeSurrogates)
+            return _typeSurrogates.Find(surrogate => surrogate.SupportsType(type));
+        }
+
+        /// <summary>
+        /// Length first (-1 for null), then each item.
+        /// </summary>
+        private void WriteArray<T>(T[] values, Action<T> writeItem)
+        {
+            base.Write(values == null ? -1 : values.Length);
+            if (values != null)
             {
-                if (surrogate.SupportsType(type))
+                for (int i = 0; i != values.Length; i++)
                 {
-                    WriteTag(SerializedType.Surrogate);
-                    WriteType(type);
-                    surrogate.Serialize(this, value);
-                    return;
+                    writeItem(values[i]);
                 }
             }
+        }
 
-            if (value is IOwnedDataSerializable)
+        private void WriteOtherObject(Type type, object value)
+        {
+            IFastSerializationTypeSurrogate surrogate = FindSurrogate(type);
+            if (surrogate != null)
+            {
+                WriteTag(SerializedType.Surrogate);
+                WriteType(type);
+                surrogate.Serialize(this, value);
+            }
+            else if (value is IOwnedDataSerializable)
             {
                 WriteTag(SerializedType.OwnedData);
                 WriteType(type);
