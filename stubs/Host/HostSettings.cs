@@ -1,6 +1,8 @@
 // Part of the start (stubs/Host), standing in for settings of Windows and of the installer that the host writes for a
 // try (no Windows here): the default browser (HKCR\HTTP\shell\open\command, which the add-in reads to open a web
 // page) and the add-in's SynchronizationDelaySeconds (a shorter wait before each settings synchronisation).
+using System;
+using System.Globalization;
 using Microsoft.Win32;
 
 namespace Stubs.Host {
@@ -17,11 +19,16 @@ namespace Stubs.Host {
 
         /// <summary>The add-in waits this many seconds before each synchronisation; null: its own interval.</summary>
         public static void SetSynchronizationDelay(int? seconds) {
+            SetAddinValue("SynchronizationDelaySeconds", seconds);
+        }
+
+        /// <summary>Writes a number under the add-in's key, or removes the value (null).</summary>
+        internal static void SetAddinValue(string name, int? value) {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(AddinHost.RegistryPath)) {
-                if (seconds.HasValue) {
-                    key.SetValue("SynchronizationDelaySeconds", seconds.Value.ToString());
+                if (value.HasValue) {
+                    key.SetValue(name, Convert.ToString(value.Value, CultureInfo.InvariantCulture));
                 } else {
-                    key.DeleteValue("SynchronizationDelaySeconds", false);
+                    key.DeleteValue(name, false);
                 }
             }
         }

@@ -13,12 +13,11 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Web;
-using Microsoft.Win32;
 using PellaLor.Common;
+using PellaLor.Common.Security;
 using PellaLor.Common.Update.Communication;
 
 namespace Stubs.Host {
@@ -78,13 +77,7 @@ namespace Stubs.Host {
 
         /// <summary>Writes the add-in's UpdateCheckInterval registry value (milliseconds), or removes it (null).</summary>
         public static void SetCheckInterval(int? milliseconds) {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(AddinHost.RegistryPath)) {
-                if (milliseconds.HasValue) {
-                    key.SetValue(CheckIntervalValue, Convert.ToString(milliseconds.Value, CultureInfo.InvariantCulture));
-                } else {
-                    key.DeleteValue(CheckIntervalValue, false);
-                }
-            }
+            HostSettings.SetAddinValue(CheckIntervalValue, milliseconds);
         }
 
         private void Listen() {
@@ -176,11 +169,7 @@ namespace Stubs.Host {
                 } else if (line.Length != 0 && !line.StartsWith("#")) {
                     string[] fields = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
                     byte[] data = File.ReadAllBytes(Path.Combine(_folder, fields[0]));
-                    string md5;
-                    using (MD5 hash = MD5.Create()) {
-                        md5 = BitConverter.ToString(hash.ComputeHash(data)).Replace("-", string.Empty);
-                    }
-                    files.Add(new ProductUpdateResponseFileEntry(fields[0], Conversion.ConvertVersionNumberToLong(fields[1]), md5, data.Length, false,
+                    files.Add(new ProductUpdateResponseFileEntry(fields[0], Conversion.ConvertVersionNumberToLong(fields[1]), Hashing.MD5Hash(data, 0, data.Length), data.Length, false,
                         fields.Length > 2 && fields[2].Equals("installer", StringComparison.OrdinalIgnoreCase)));
                 }
             }
