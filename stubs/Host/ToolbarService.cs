@@ -81,9 +81,6 @@ namespace Stubs.Host {
         /// <summary>The server's lock on the update mode: the update type (1 AskFirst, 2 Automatically, 3 Never) it forces, or null.</summary>
         public int? UpdateTypeLock { get; set; }
 
-        /// <summary>Raised after each request is handled (on the listener's or the transport's thread).</summary>
-        public event EventHandler<ServiceRequest> RequestHandled;
-
         public IList<ServiceRequest> Requests {
             get { lock (_sync) { return _requests.ToArray(); } }
         }
@@ -219,10 +216,6 @@ namespace Stubs.Host {
                     request.Answer = disabled ? "DisableToolbar" : "configuration";
                     Print("[service]   answered " + request.Answer + (via == "mail" ? " by mail" : string.Empty));
                     _requests.Add(request);
-                    EventHandler<ServiceRequest> handler = RequestHandled;
-                    if (handler != null) {
-                        handler(this, request);
-                    }
                 }
             }
             return UserOutlookToolbarConfigurationMailHandler.FormatConfigurationForTransfer_WithAttachment(addresses.GetRange(0, answers.Count), answers);

@@ -35,6 +35,12 @@ namespace Stubs.Mail {
             return PropertyTags.Convert(value, propertyTag & 0xFFFF);
         }
 
+        /// <summary>Reads a property by a Fields argument (see PropertyTags.Parse); null for a named property.</summary>
+        public object GetField(object propTag) {
+            int tag = PropertyTags.Parse(propTag);
+            return tag == 0 ? null : GetProperty(tag);
+        }
+
         /// <summary>Reads a property the model keeps in a field; null when it has none for this id.</summary>
         protected virtual object GetModelledProperty(int propertyId) {
             return null;
@@ -126,8 +132,6 @@ namespace Stubs.Mail {
     internal static class MapiErrors {
         internal const int NotFound = unchecked((int)0x8004010F);
         internal const int LogonFailed = unchecked((int)0x80040111);
-        internal const int FailOneProvider = unchecked((int)0x8004011D);
-        internal const int InvalidEntryId = unchecked((int)0x80040107);
 
         internal static COMException Error(int errorCode, string message) {
             return new COMException(message, errorCode);

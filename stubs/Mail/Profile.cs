@@ -49,7 +49,6 @@ namespace Stubs.Mail {
         /// <summary>The profile a logon without a name opens.</summary>
         public static Profile Default {
             get { lock (Profiles) { return _default; } }
-            set { lock (Profiles) { _default = value; } }
         }
 
         /// <summary>The profile registered under the name; the default one for an empty name; null if none.</summary>
@@ -190,7 +189,6 @@ namespace Stubs.Mail {
                 throw MapiErrors.Error(MapiErrors.NotFound, "The message is not saved in a folder");
             }
             lock (_syncRoot) {
-                message.Submitted = true;
                 if (string.IsNullOrEmpty(message.SenderSmtpAddress) && string.IsNullOrEmpty(message.SenderAddress)) {
                     message.SenderName = store.OwnerName;
                     message.SenderSmtpAddress = store.OwnerSmtpAddress;

@@ -14,7 +14,6 @@ namespace Stubs.Mail {
             Kind = kind;
             Name = name;
             EntryID = entryId;
-            Accessible = true;
         }
 
         public Profile Profile { get; }
@@ -31,8 +30,6 @@ namespace Stubs.Mail {
         public string OwnerSmtpAddress { get; set; }
         /// <summary>Exchange cached mode.</summary>
         public bool IsCached { get; set; }
-        /// <summary>False for a store the user may not open: reading its name fails with MAPI_E_FAILONEPROVIDER.</summary>
-        public bool Accessible { get; set; }
 
         public bool IsExchange {
             get { return Kind == StoreKind.PrimaryExchangeMailbox || Kind == StoreKind.DelegateExchangeMailbox || Kind == StoreKind.PublicFolders; }

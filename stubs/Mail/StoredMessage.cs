@@ -46,7 +46,6 @@ namespace Stubs.Mail {
         /// <summary>Received or sent time.</summary>
         public DateTime Date { get; set; }
         public List<Attachment> Attachments { get; }
-        public bool Submitted { get; internal set; }
 
         public bool IsPost {
             get { return MessageClass != null && MessageClass.StartsWith("IPM.Post", StringComparison.OrdinalIgnoreCase); }
@@ -76,8 +75,7 @@ namespace Stubs.Mail {
                 SearchKey = SearchKey,
                 UnRead = UnRead,
                 DeleteAfterSubmit = DeleteAfterSubmit,
-                Date = Date,
-                Submitted = Submitted
+                Date = Date
             };
             moved.Recipients.AddRange(Recipients);
             foreach (Attachment attachment in Attachments) {

@@ -25,9 +25,6 @@ namespace Outlook {
         /// <summary>Host side: the folder the explorer shows.</summary>
         public Folder CurrentFolder { get; set; }
 
-        /// <summary>Host side: raised when the add-in brings the explorer to the front.</summary>
-        public event EventHandler Activated;
-
         /// <summary>Host side: the selected messages, in order.</summary>
         public void SetSelection(IEnumerable<StoredMessage> messages) {
             lock (_syncRoot) {
@@ -45,11 +42,8 @@ namespace Outlook {
 
         public Office.CommandBars CommandBars { get; }
 
+        /// <summary>Only the Outlook 2000/2002 Send/Receive calls it, and the host plays neither: nothing to do.</summary>
         public void Activate() {
-            EventHandler handler = Activated;
-            if (handler != null) {
-                handler(this, EventArgs.Empty);
-            }
         }
     }
 

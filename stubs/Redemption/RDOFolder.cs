@@ -57,8 +57,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Client.Redemption {
 
         /// <summary>A MAPI property by tag (int, or "0x..." / proptag URL text); null when the folder has none.</summary>
         public object get_Fields(object PropTag) {
-            int tag = PropertyTags.Parse(PropTag);
-            return tag == 0 ? null : Data.GetProperty(tag);
+            return Data.GetField(PropTag);
         }
     }
 

@@ -70,19 +70,15 @@ namespace PellaLor.Exchange.Platform.Exchange.Client.Redemption {
 
         /// <summary>A MAPI property by tag (int, or "0x..." / proptag URL text); null when the message has none.</summary>
         public object get_Fields(object PropTag) {
-            int tag = PropertyTags.Parse(PropTag);
-            return tag == 0 ? null : Data.GetProperty(tag);
+            return Data.GetField(PropTag);
         }
 
         public void Delete(object DeleteFlags = null) {
             Data.Delete();
         }
 
-        /// <summary>Moves the message; the returned one (in the folder) has a new EntryID.</summary>
+        /// <summary>Moves the message; the returned one (in the folder) has a new EntryID. A deleted one fails (see StoredMessage.Delete).</summary>
         public RDOMail Move(RDOFolder DestFolder) {
-            if (Data.Parent == null) {
-                throw MapiErrors.Error(MapiErrors.NotFound, "The message was deleted");
-            }
             return new RDOMail(_session, Data.MoveTo(DestFolder.Data));
         }
 

@@ -48,14 +48,8 @@ namespace PellaLor.Exchange.Platform.Exchange.Client.Redemption {
             get { return Data.EntryID; }
         }
 
-        /// <summary>Fails with MAPI_E_FAILONEPROVIDER for a store the user may not open.</summary>
         public string Name {
-            get {
-                if (!Data.Accessible) {
-                    throw MapiErrors.Error(MapiErrors.FailOneProvider, "The store \"" + Data.Name + "\" cannot be opened");
-                }
-                return Data.Name;
-            }
+            get { return Data.Name; }
         }
 
         public bool Default {

@@ -48,8 +48,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Client.Redemption {
 
         /// <summary>A MAPI property by tag (int, or "0x..." / proptag URL text); null when the item has none.</summary>
         public object get_Fields(object PropTag) {
-            int tag = PropertyTags.Parse(PropTag);
-            return tag == 0 ? null : Message.GetProperty(tag);
+            return Message.GetField(PropTag);
         }
 
         /// <summary>Saves the item; the type olRFC822 (1024) writes a MIME (.eml) file.</summary>
@@ -85,8 +84,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Client.Redemption {
         }
 
         public object get_Fields(object PropTag) {
-            int tag = PropertyTags.Parse(PropTag);
-            return tag == 0 ? null : _entry.GetProperty(tag);
+            return _entry.GetField(PropTag);
         }
     }
 
@@ -112,8 +110,7 @@ namespace PellaLor.Exchange.Platform.Exchange.Client.Redemption {
             if (_item == null) {
                 throw new InvalidOperationException("Item is not set");
             }
-            int tag = PropertyTags.Parse(PropTag);
-            return tag == 0 ? null : _item.Folder.GetProperty(tag);
+            return _item.Folder.GetField(PropTag);
         }
     }
 
