@@ -107,6 +107,7 @@ namespace PellaLor.Exchange.Toolbar.Outlook.Tests
             Assert.Equal(TriState.True, ProductUpdateResponseFileEntry.ValidateMD5(md5.ToLowerInvariant(), new MemoryStream(data)));
             data[0] ^= 1;
             Assert.Equal(TriState.False, ProductUpdateResponseFileEntry.ValidateMD5(md5, new MemoryStream(data)));
+            Assert.Equal(TriState.Unknown, ProductUpdateResponseFileEntry.ValidateMD5(md5, new System.IO.Compression.GZipStream(new MemoryStream(data), System.IO.Compression.CompressionMode.Decompress)));
         }
 
         [Fact]

@@ -33,9 +33,9 @@ namespace PellaLor.Common.Update.Communication
 
         public static TriState ValidateMD5(string md5, Stream dataStream)
         {
-            long origPosition = dataStream.Position;
             if (dataStream.CanSeek)
             {
+                long origPosition = dataStream.Position;
                 try
                 {
                     return Functions.StringCompareIgnoreCase(md5, Hashing.MD5Hash(dataStream)) ? TriState.True : TriState.False;
